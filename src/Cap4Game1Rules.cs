@@ -1,0 +1,52 @@
+using System;
+
+internal static class Cap4Game1Rules
+{
+    internal static int[] BuildQuestions(Random random)
+    {
+        int[] items = { 2, 3, 4, 5, 6 };
+        Shuffle(items, random);
+        return items;
+    }
+
+    /// <summary>
+    /// A negative count throws.
+    /// </summary>
+    internal static int[] BuildPointOrder(Random random, int count)
+    {
+        int[] order = new int[count];
+        for (int Index = 0; Index < count; Index++) order[Index] = Index;
+        Shuffle(order, random);
+        return order;
+    }
+
+    internal static bool IsCorrect(int target, int hits)
+    {
+        return target == hits;
+    }
+
+    /// <summary>
+    /// Hits of 0 score 0, exactly 1 scores first, and any other count, including negatives, scores
+    /// second.
+    /// </summary>
+    internal static float ScaredMark(int hits, float first, float second)
+    {
+        if (hits == 1) return first;
+        return hits == 0 ? 0f : second;
+    }
+
+    /// <summary>
+    /// Fisher-Yates shuffle in place; Next(Index + 1) allows Other == Index so every permutation is
+    /// equally likely.
+    /// </summary>
+    private static void Shuffle(int[] items, Random random)
+    {
+        for (int Index = items.Length - 1; Index > 0; Index--)
+        {
+            int Other = random.Next(Index + 1);
+            int Temp = items[Index];
+            items[Index] = items[Other];
+            items[Other] = Temp;
+        }
+    }
+}
