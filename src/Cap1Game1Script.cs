@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 
-using EduUtils.Data;
 using EduUtils.GameUtil;
 using EduUtils.Interface;
 using EduUtils.Visual;
@@ -64,9 +63,9 @@ public class Cap1Game1Script : MainGameScript {
         }
         SoundManager.reset();
         sManager = SoundManager.getInstance();
-        goodFXClip = sManager.addSound(goodFX, SoundManager.TIPS.SFX);
-        badFXClip = sManager.addSound(badFX, SoundManager.TIPS.SFX);
-        pageChangeFXClip = sManager.addSound(pageChangeFX, SoundManager.TIPS.SFX);
+        goodFXClip = sManager.addSound(goodFX, "SFX");
+        badFXClip = sManager.addSound(badFX, "SFX");
+        pageChangeFXClip = sManager.addSound(pageChangeFX, "SFX");
         for (int i = 0; i < 4; i++) {
             mouseEvents[i] = boxHaine[i].GetOrAddComponent<MouseEventSystem>();
             mouseEvents[i].MouseEvent += BoxHainaClicked;
@@ -139,7 +138,7 @@ public class Cap1Game1Script : MainGameScript {
 
         // Ignores clicks during transitions, after the game has ended, and on a box already picked
         // this page, so one box cannot score or cost a life twice.
-        if (type != MouseEventType.onClicked || !canClick || gameIsDead || !isActiveAndEnabled || alreadyClicked.Contains(target)) {
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead || !isActiveAndEnabled || alreadyClicked.Contains(target)) {
             return;
         }
         int index = Array.IndexOf(boxHaine, target);

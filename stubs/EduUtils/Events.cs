@@ -1,0 +1,80 @@
+// Replacement for EduUtils.Events, written from its callers: the engine's mouse messages on an object
+// with a Collider2D become MouseEvent calls with one MouseEventType a meaning.
+using UnityEngine;
+
+namespace EduUtils.Events {
+
+    public enum MouseEventType { DOWN, PRESSED, UP, CLICK, ENTER, OVER, EXIT }
+
+    public abstract class GenericMouseEvent<T> : MonoBehaviour {
+
+        public delegate void MouseDelegate(T target, MouseEventType type);
+
+        public event MouseDelegate MouseEvent;
+
+        /// <summary>False: no event is raised.</summary>
+        public bool canProces = true;
+
+        protected abstract T Target { get; }
+
+        private void OnMouseDown() => Raise(MouseEventType.DOWN);
+
+        private void OnMouseUp() => Raise(MouseEventType.UP);
+
+        private void OnMouseUpAsButton() => Raise(MouseEventType.CLICK);
+
+        private void OnMouseDrag() => RaiseMove(MouseEventType.PRESSED);
+
+        private void OnMouseEnter() => RaiseMove(MouseEventType.ENTER);
+
+        private void OnMouseOver() => RaiseMove(MouseEventType.OVER);
+
+        private void OnMouseExit() => RaiseMove(MouseEventType.EXIT);
+
+        /// <summary>The events of a moving or held pointer come only while they are captured.</summary>
+        private void RaiseMove(MouseEventType type) {
+            if (MouseEventProccessor.Instance.captureMouseMouveEvents) {
+                Raise(type);
+            }
+        }
+
+        private void Raise(MouseEventType type) {
+            if (canProces) {
+                MouseEvent?.Invoke(Target, type);
+            }
+        }
+    }
+
+    /// <summary>Mouse events of its own GameObject.</summary>
+    public class MouseEventSystem : GenericMouseEvent<GameObject> {
+
+        protected override GameObject Target => gameObject;
+    }
+
+    public class MouseEventProccessor : MonoBehaviour {
+
+        private static MouseEventProccessor instance;
+
+        public static MouseEventProccessor Instance {
+            get {
+                if (instance == null) {
+                    GameObject host = new GameObject("MouseEventProccessor");
+                    host.hideFlags = HideFlags.HideInHierarchy;
+                    instance = host.AddComponent<MouseEventProccessor>();
+                }
+                return instance;
+            }
+        }
+
+        /// <summary>True: hovering (ENTER, OVER, EXIT) and holding (PRESSED) raise events.</summary>
+        public bool captureMouseMouveEvents;
+    }
+
+    public static class GameObjectExtensions {
+
+        public static T GetOrAddComponent<T>(this GameObject gameObject) where T : Component {
+            T found = gameObject.GetComponent<T>();
+            return found != null ? found : gameObject.AddComponent<T>();
+        }
+    }
+}

@@ -1,0 +1,156 @@
+// Stand-in for the Unity engine's GameObject, Component, Behaviour and Transform: a scene of objects with
+// active flags, components and a hierarchy of local positions, rotations and scales.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine {
+
+    public sealed class GameObject : Object {
+
+        [NonSerialized] internal bool activeFlag = true;
+        [NonSerialized] internal readonly List<Component> components = new List<Component>();
+        [NonSerialized] private readonly Transform ownTransform;
+
+        public GameObject(string name) {
+            this.name = name;
+            ownTransform = new Transform();
+            ownTransform.owner = this;
+            components.Add(ownTransform);
+            Engine.objects.Add(this);
+        }
+
+        public Transform transform => ownTransform;
+
+        public bool activeSelf => activeFlag;
+
+        public bool activeInHierarchy => activeFlag && (ownTransform.parentTransform is null || ownTransform.parentTransform.gameObject.activeInHierarchy);
+
+        public void SetActive(bool value) {
+            if (activeFlag != value) {
+                activeFlag = value;
+                Engine.Refresh(this);
+            }
+        }
+
+        public T AddComponent<T>() where T : Component {
+            T component = (T)Activator.CreateInstance(typeof(T), true);
+            component.owner = this;
+            components.Add(component);
+            component.OnAdded();
+            Engine.Refresh(this);
+            return component;
+        }
+
+        public T GetComponent<T>() {
+            foreach (Component component in components) {
+                if (component is T found && !component.destroyed) {
+                    return found;
+                }
+            }
+            return default;
+        }
+    }
+
+    public class Component : Object {
+
+        [NonSerialized] internal GameObject owner;
+
+        public GameObject gameObject => owner;
+
+        public Transform transform => owner.transform;
+
+        public override string name {
+            get { return owner.name; }
+            set { owner.name = value; }
+        }
+
+        internal override bool IsDestroyed => destroyed || owner is null || owner.destroyed;
+
+        public T GetComponent<T>() => owner.GetComponent<T>();
+
+        /// <summary>Called once when AddComponent puts the component on its object.</summary>
+        internal virtual void OnAdded() {
+        }
+    }
+
+    public class Behaviour : Component {
+
+        private bool enabledFlag = true;
+        [NonSerialized] internal bool awoken;
+        [NonSerialized] internal bool started;
+        [NonSerialized] internal bool wasOn;
+
+        public bool enabled {
+            get { return enabledFlag; }
+            set {
+                if (enabledFlag != value) {
+                    enabledFlag = value;
+                    Engine.Refresh(this);
+                }
+            }
+        }
+
+        public bool isActiveAndEnabled => enabledFlag && !IsDestroyed && owner.activeInHierarchy;
+
+        /// <summary>The engine's own per-frame work of a built-in component, done while it is active and enabled.</summary>
+        internal virtual void Tick(float deltaTime) {
+        }
+    }
+
+    public class Transform : Component {
+
+        [NonSerialized] internal Transform parentTransform;
+        [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
+
+        public Vector3 localPosition { get; set; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Vector3 localScale { get; set; } = Vector3.one;
+
+        public Transform parent => parentTransform;
+
+        public int childCount => children.Count;
+
+        public Transform GetChild(int index) => children[index];
+
+        public Vector3 position {
+            get { return parentTransform is null ? localPosition : parentTransform.TransformPoint(localPosition); }
+            set { localPosition = parentTransform is null ? value : parentTransform.InverseTransformPoint(value); }
+        }
+
+        public Quaternion rotation {
+            get { return parentTransform is null ? localRotation : parentTransform.rotation * localRotation; }
+            set { localRotation = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
+        }
+
+        public Vector3 lossyScale => parentTransform is null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
+
+        public Vector3 TransformPoint(Vector3 point) {
+            Vector3 inParent = localPosition + localRotation * Vector3.Scale(localScale, point);
+            return parentTransform is null ? inParent : parentTransform.TransformPoint(inParent);
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 point) {
+            Vector3 inParent = parentTransform is null ? point : parentTransform.InverseTransformPoint(point);
+            return Divide(Quaternion.Inverse(localRotation) * (inParent - localPosition), localScale);
+        }
+
+        public void SetParent(Transform newParent, bool worldPositionStays) {
+            Vector3 worldPosition = position;
+            Quaternion worldRotation = rotation;
+            Vector3 worldScale = lossyScale;
+            parentTransform?.children.Remove(this);
+            parentTransform = newParent;
+            newParent?.children.Add(this);
+            if (worldPositionStays) {
+                position = worldPosition;
+                rotation = worldRotation;
+                localScale = Divide(worldScale, newParent is null ? Vector3.one : newParent.lossyScale);
+            }
+            Engine.Refresh(gameObject);
+        }
+
+        private static Vector3 Divide(Vector3 value, Vector3 by) {
+            return new Vector3(by.x == 0f ? 0f : value.x / by.x, by.y == 0f ? 0f : value.y / by.y, by.z == 0f ? 0f : value.z / by.z);
+        }
+    }
+}
