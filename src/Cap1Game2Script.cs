@@ -117,15 +117,15 @@ public class Cap1Game2Script : EduUtils.Interface.MainGameScript
     }
 
     void RelistenButtonClicked(GameObject target, MouseEventType type)
-    { if (type == MouseEventType.Click && canClick) { AnimateButton(target.transform); StartCoroutine(SpeakRequest()); } }
+    { if (type == MouseEventType.CLICK && canClick) { AnimateButton(target.transform); StartCoroutine(SpeakRequest()); } }
     void ReloadButtonClicked(GameObject target, MouseEventType type)
-    { if (type == MouseEventType.Click && canClick) { AnimateButton(target.transform); ResetSelection(); } }
+    { if (type == MouseEventType.CLICK && canClick) { AnimateButton(target.transform); ResetSelection(); } }
 
     void OkButtonClicked(GameObject target, MouseEventType type)
     {
         // An empty basket cannot be confirmed; the OK button's event is disabled the same way in
         // UpdateOkButtonState.
-        if (type != MouseEventType.Click || !canClick || selectedCount <= 0) return;
+        if (type != MouseEventType.CLICK || !canClick || selectedCount <= 0) return;
         AnimateButton(target.transform);
         // Every type is compared, so extra items of an unrequested type also make the answer
         // wrong.
@@ -135,7 +135,7 @@ public class Cap1Game2Script : EduUtils.Interface.MainGameScript
 
     void BoxClicked(ObjectSequence target, MouseEventType type)
     {
-        if (type != MouseEventType.Click || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         int index = System.Array.IndexOf(boxes, target);
         if (index < 0 || selectedCount >= obiecteCos.Length) return;
         StartCoroutine(AddItem(index)); AnimateButton(target.transform);

@@ -224,13 +224,13 @@ public class Cap1Game3Script : MainGameScript
     /// </summary>
     private void RelistenButtonClicked(GameObject target, EduUtils.Events.MouseEventType type)
     {
-        if (type == EduUtils.Events.MouseEventType.MouseDown && canClick && !gameIsDead)
+        if (type == EduUtils.Events.MouseEventType.DOWN && canClick && !gameIsDead)
             StartCoroutine(SpeakRequest());
     }
 
     private void AnimalClicked(ObjectSequence target, EduUtils.Events.MouseEventType type)
     {
-        if (type != EduUtils.Events.MouseEventType.MouseDown || !canClick || gameIsDead) return;
+        if (type != EduUtils.Events.MouseEventType.DOWN || !canClick || gameIsDead) return;
         int index = System.Array.IndexOf(activeAnimals, target);
         if (index < 0 || matched[index]) return;
         // Picking an animal that is not the one being requested costs a life. This check runs
@@ -245,7 +245,7 @@ public class Cap1Game3Script : MainGameScript
 
     private void BoxClicked(ObjectSequence target, EduUtils.Events.MouseEventType type)
     {
-        if (type != EduUtils.Events.MouseEventType.MouseDown || !canClick || gameIsDead) return;
+        if (type != EduUtils.Events.MouseEventType.DOWN || !canClick || gameIsDead) return;
         int index = System.Array.IndexOf(activeBoxes, target);
         // Box taps are ignored until the correct animal has been selected.
         if (index < 0 || selectedAnimal < 0) return;

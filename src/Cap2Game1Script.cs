@@ -131,7 +131,7 @@ public class Cap2Game1Script : EduUtils.Interface.MainGameScript
     {
         // Only an up-click counts. canClick is false during animations, so clicks made mid-round
         // are ignored, not queued.
-        if (type != MouseEventType.UPCLICK || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         int detectedIndex = Array.IndexOf(lopeti, target);
         // A shovel already picked wrong in this round cannot be picked again.
         if (detectedIndex < 0 || blockedAnswers[detectedIndex]) return;

@@ -215,7 +215,7 @@ public class Cap2Game2Script : MainGameScript
 
     private void ButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.OnMouseDown || !canClick || gameIsDead) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead) return;
         int index = System.Array.IndexOf(buttons, target);
         // A button that was already rejected is ignored. This way a second tap on the same wrong
         // answer costs no extra life.

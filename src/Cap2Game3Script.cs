@@ -340,7 +340,7 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
 
     void FormaMareClicked(ObjectSequence target, MouseEventType type)
     {
-        if (type != MouseEventType.MouseDown || !canClick || gameIsDead || selectedCount >= 3) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead || selectedCount >= 3) return;
         int option = Array.IndexOf(borcaneMari, target);
         if (option < 0 || !target.gameObject.activeSelf) return;
         canClick = false;
@@ -426,7 +426,7 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
 
     void OkButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MouseDown || !canClick || gameIsDead || selectedCount != 3) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead || selectedCount != 3) return;
         canClick = false;
         StartCoroutine(CheckRow());
     }
@@ -498,7 +498,7 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
 
     void ResetButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MouseDown || !canClick || gameIsDead || selectedCount == 0) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead || selectedCount == 0) return;
         canClick = false;
         ClearSelections();
         RestoreChoices();

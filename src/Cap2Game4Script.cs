@@ -394,7 +394,7 @@ public class Cap2Game4Script : MainGameScript
     {
         // canClick is false during every slide, so a click during movement cannot start a second
         // FollowPassage.
-        if (type != MouseEventType.MouseDown || !canClick || gameIsDead) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead) return;
         int direction = System.Array.IndexOf(arrows, target);
         if (direction < 0 || (passages[playerCell.x, playerCell.y] & (1 << direction)) == 0) return;
         canClick = false;

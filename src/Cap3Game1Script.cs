@@ -103,13 +103,13 @@ public class Cap3Game1Script : MainGameScript
     private void OkButtonClicked(GameObject target, MouseEventType type)
     {
         // OK does nothing while the rabbit holds no balls, so a throw always has a ball to use.
-        if (type != MouseEventType.MouseClicked || !canClick || gameIsDead || rabbitCount == 0) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead || rabbitCount == 0) return;
         canClick = false; PulseButton(okButton.transform, ref okTween); StartCoroutine(CheckAnswer());
     }
 
     private void PlusButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MouseClicked || !canClick || gameIsDead || rabbitCount >= MaxRabbitCount) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead || rabbitCount >= MaxRabbitCount) return;
         PulseButton(plusButton.transform, ref plusTween);
         // The post-increment picks the next hidden ball and counts it in one step. The guard keeps
         // the index below 10.
@@ -139,7 +139,7 @@ public class Cap3Game1Script : MainGameScript
 
     private void ReloadButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MouseClicked || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         PulseButton(reloadButton.transform, ref reloadTween); ResetRabbitBalls();
     }
 

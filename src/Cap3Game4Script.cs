@@ -143,7 +143,7 @@ public class Cap3Game4Script : MainGameScript
     {
         // Confirming needs at least one chosen step. The result is checked against the current
         // instruction by CheckInstruction.
-        if (type == MouseEventType.MouseDown && canClick && !gameIsDead && !waitingForDig && selectedDirections.Count > 0)
+        if (type == MouseEventType.DOWN && canClick && !gameIsDead && !waitingForDig && selectedDirections.Count > 0)
         {
             SetControls(false); PulseButton(0); Play(clickFXClip); StartCoroutine(CheckInstruction());
         }
@@ -151,7 +151,7 @@ public class Cap3Game4Script : MainGameScript
 
     private void DigButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type == MouseEventType.MouseDown && canClick && !gameIsDead && waitingForDig)
+        if (type == MouseEventType.DOWN && canClick && !gameIsDead && waitingForDig)
         {
             SetControls(false); PulseButton(6); Play(clickFXClip); digConfirmed = true;
         }
@@ -159,7 +159,7 @@ public class Cap3Game4Script : MainGameScript
 
     private void RelistenButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type == MouseEventType.MouseDown && canClick && !gameIsDead && !waitingForDig)
+        if (type == MouseEventType.DOWN && canClick && !gameIsDead && !waitingForDig)
         {
             SetControls(false); PulseButton(1); Play(clickFXClip); StartCoroutine(SpeakInstruction());
         }
@@ -167,7 +167,7 @@ public class Cap3Game4Script : MainGameScript
 
     private void ArrowClicked(GameObject target, MouseEventType type)
     {
-        if (type == MouseEventType.MouseDown && canClick && !gameIsDead && !waitingForDig && selectedDirections.Count < 3)
+        if (type == MouseEventType.DOWN && canClick && !gameIsDead && !waitingForDig && selectedDirections.Count < 3)
         {
             int direction = System.Array.IndexOf(arrows, target);
             // Steps that would leave the grid are ignored without disabling controls, so the input
@@ -189,7 +189,7 @@ public class Cap3Game4Script : MainGameScript
 
     private void GridClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MouseDown || !canClick || gameIsDead || waitingForDig) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead || waitingForDig) return;
         int cell = System.Array.IndexOf(grids, target);
         // A tap on a neighbouring cell is handled as a press of the matching arrow, so the same
         // step limit and checks apply.
@@ -198,7 +198,7 @@ public class Cap3Game4Script : MainGameScript
 
     private void ReloadButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MouseDown || !canClick || gameIsDead || waitingForDig || selectedDirections.Count == 0) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead || waitingForDig || selectedDirections.Count == 0) return;
         SetControls(false); PulseButton(7); Play(clickFXClip); StartCoroutine(ResetCurrentMovement());
     }
 

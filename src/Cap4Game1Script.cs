@@ -122,7 +122,7 @@ public class Cap4Game1Script : MainGameScript
 
     private void PunctDeLovitClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.click || !canClick || gameIsDead || hitCount >= puncteDeLovit.Length) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead || hitCount >= puncteDeLovit.Length) return;
         // A tap on the bark area rather than a spot selects the next unused spot in the shuffled
         // order, so a child never has to hit an exact spot.
         int tapped = Array.IndexOf(puncteDeLovit, target); SelectPoint(tapped >= 0 ? tapped : pointOrder[hitCount]);
@@ -151,13 +151,13 @@ public class Cap4Game1Script : MainGameScript
     {
         // An answer that was just rejected cannot be confirmed again with the same count; the
         // child must add or reset first. lastRejectedCount returns to -1 only in ClearHits.
-        if (type == MouseEventType.click && canClick && !gameIsDead && hitCount > 0
+        if (type == MouseEventType.CLICK && canClick && !gameIsDead && hitCount > 0
         && hitCount != lastRejectedCount) { SetInput(false); StopIdle(); PulseButton(okButton.transform, okScale); StartCoroutine(CheckAnswer()); }
     }
 
     private void RelistenButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type == MouseEventType.click && canClick && !gameIsDead && hitCount > 0)
+        if (type == MouseEventType.CLICK && canClick && !gameIsDead && hitCount > 0)
         {
             SetInput(false); StopIdle(); PulseButton(relistenButton.transform, resetScale); StartCoroutine(ResetAttempt());
         }

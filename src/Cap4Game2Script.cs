@@ -157,7 +157,7 @@ public class Cap4Game2Script : MainGameScript
 
     private void BoxClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.Clicked || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         int index = System.Array.IndexOf(boxes, target);
         if (index < 0 || rejectedAnswers[index]) return;
         SetInput(false);

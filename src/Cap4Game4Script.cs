@@ -271,7 +271,7 @@ public class Cap4Game4Script : MainGameScript
 
     void ReloadButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MOUSE_CLICKED || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         sManager.Play(clickFXClip);
         reloadButton.transform.DOKill();
         reloadButton.transform.localScale = reloadScale;
@@ -377,7 +377,7 @@ public class Cap4Game4Script : MainGameScript
 
     void ShelfPieceClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MOUSE_CLICKED || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         ShelfPiece[] pieces = shelfPieces[roundIndex];
         for (int i = 0; i < pieces.Length; i++)
         {
@@ -537,7 +537,7 @@ public class Cap4Game4Script : MainGameScript
 
     void BeltPieceClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MOUSE_CLICKED || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         foreach (BeltChoice choice in choices)
         {
             if (choice.Sprite.gameObject != target || choice.Rejected) continue;

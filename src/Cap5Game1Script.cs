@@ -140,7 +140,7 @@ public class Cap5Game1Script : MainGameScript
     {
         // Only clicks counted as button releases on an enabled, live game are accepted, and input
         // is cut at once so a double tap can't score twice.
-        if (type != MouseEventType.MouseUpAsButton || !canClick || gameIsDead)
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead)
             return;
         int index = Array.IndexOf(boxes, target);
         if (index < 0 || rejectedAnswers[index])

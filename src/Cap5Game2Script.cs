@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using EduUtils;
 using EduUtils.Events;
 using EduUtils.Sound;
-using EduUtils.Tracker;
 using EduUtils.Interface;
 using EduUtils.Visual;
 using EduUtils.GameUtil;
@@ -113,7 +112,7 @@ public class Cap5Game2Script : MainGameScript
         // The grip is stored in the anchor's local space at the rope's original height, so it
         // follows the anchor as the character animates.
         perlaRopeGripOffset = perlaRopeAnchor.InverseTransformPoint(ropeGrip);
-        float rightViewLimit = gameCamera.ViewportToWorldPoint(new Vector3(0, 0.5f,
+        float rightViewLimit = gameCamera.ViewportToWorldPoint(new Vector3(1, 0.5f,
             Mathf.Abs(gameCamera.transform.position.z - perlaPosition.z))).x;
         // The character is pushed back so its start position stays at least 2.7 scaled units
         // inside the view edge at its depth.
@@ -164,7 +163,7 @@ public class Cap5Game2Script : MainGameScript
 
     void FlakeClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.CLICKED || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         int index = System.Array.IndexOf(flakeObjects, target);
         // This repeats the rejected check in case an event still arrives for a disabled flake.
         if (index < 0 || rejectedAnswers[index]) return;
@@ -183,7 +182,7 @@ public class Cap5Game2Script : MainGameScript
 
     void ReplayClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.CLICKED || !canClick || gameIsDead) return;
+        if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
         SetInput(false);
         // Every tween is targeted at this script so that DOTween.Kill(this) in OnDisable stops all
         // of them together.

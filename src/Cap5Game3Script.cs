@@ -72,11 +72,11 @@ public class Cap5Game3Script : MainGameScript {
 		yield return Slide(true); SetInput(true);
 	} // DoStart
 	private void ResetButtonClicked (GameObject target, MouseEventType type) {
-		if (type != MouseEventType.mouseUpAsButon || !canClick || gameIsDead) return;
+		if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
 		PulseButton(11); enteredNumber = ""; RefreshDisplay();
 	} // ResetButtonClicked
 	private void SunaButtonClicked (GameObject target, MouseEventType type) {
-		if (type != MouseEventType.mouseUpAsButon || !canClick || gameIsDead) return;
+		if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
 		PulseButton(9);
 		// An empty number or one already called and rejected this round is ignored, so the same
 		// wrong number never costs a second life.
@@ -87,7 +87,7 @@ public class Cap5Game3Script : MainGameScript {
 		else { rejectedCalls.Add(enteredNumber); StartCoroutine(BadAnswer()); }
 	} // SunaButtonClicked
 	private void InchideButtonClicked (GameObject target, MouseEventType type) {
-		if (type != MouseEventType.mouseUpAsButon || !canClick || gameIsDead) return;
+		if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
 		PulseButton(10);
 		// A wrong hangup is only penalised once per round; later hangups do nothing.
 		if (rejectedHangup) return;
@@ -97,7 +97,7 @@ public class Cap5Game3Script : MainGameScript {
 		else { rejectedHangup = true; StartCoroutine(BadAnswer()); }
 	} // InchideButtonClicked
 	private void ButonTelefonClicked (GameObject target, MouseEventType type) {
-		if (type != MouseEventType.mouseUpAsButon || !canClick || gameIsDead) return;
+		if (type != MouseEventType.CLICK || !canClick || gameIsDead) return;
 		// Digit value is position plus one: key index 0 types 1, index 8 types 9.
 		int index = System.Array.IndexOf(buttoaneTelefon, target);
 		if (index < 0) return;

@@ -506,7 +506,7 @@ public class Cap5Game4Script : MainGameScript
     private void ArrowClicked(GameObject target, MouseEventType type)
     {
         // Only the press counts, so a single tap changes lane once.
-        if (type != MouseEventType.MOUSE_DOWN || !canClick || gameIsDead) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead) return;
         int index = Array.IndexOf(arrows, target);
         if (index < 0) return;
         if (arrowTweens[index] != null && arrowTweens[index].IsActive()) arrowTweens[index].Kill();
@@ -1097,7 +1097,7 @@ public class Cap5Game4Script : MainGameScript
         if (comboDarkScreen != null) comboDarkScreen.gameObject.SetActive(false);
         progressSpinRoutine = null;
         pendingProgressSpins = 0;
-        if (slideSound != null) slideSound.Pause(false);
+        if (slideSound != null) slideSound.Stop();
         slideSound = null;
         if (comboStarsAnimator != null) comboStarsAnimator.gameObject.SetActive(false);
         if (characterSprites != null)

@@ -76,9 +76,9 @@ public class Cap6Game1Script : MainGameScript {
 	/// A repeated confirm on an already rejected arrangement is ignored, so it cannot cost a second
 	/// life.
 	/// </summary>
-	private void OkButtonClicked(GameObject target,MouseEventType type){if(type==MouseEventType.OnMouseClick&&canClick){if(arrangementVersion==rejectedVersion)return;SetInput(false);ClearSelection();StartCoroutine(CheckAnswer());}}
+	private void OkButtonClicked(GameObject target,MouseEventType type){if(type==MouseEventType.CLICK&&canClick){if(arrangementVersion==rejectedVersion)return;SetInput(false);ClearSelection();StartCoroutine(CheckAnswer());}}
 	private void AnimalClicked(GameObject target,MouseEventType type){
-		if(type!=MouseEventType.OnMouseClick||!canClick)return;Animal touched;if(!animalsByObject.TryGetValue(target,out touched))return;
+		if(type!=MouseEventType.CLICK||!canClick)return;Animal touched;if(!animalsByObject.TryGetValue(target,out touched))return;
 		// The click sound plays on select and deselect; a swap has its own sound.
 		if((selected==null||selected==touched)&&clickFXClip!=null)sManager.Play(clickFXClip);
 		if(selected==touched){ClearSelection();return;}

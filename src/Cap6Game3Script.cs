@@ -151,7 +151,7 @@ public class Cap6Game3Script : MainGameScript
 
     void OkButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MOUSE_DOWN || !canClick)
+        if (type != MouseEventType.DOWN || !canClick)
             return;
         // Confirm is ignored until at least one pancake has been added, and also when the stack is
         // the exact count just rejected, so the same wrong answer cannot cost two lives.
@@ -165,7 +165,7 @@ public class Cap6Game3Script : MainGameScript
 
     void ReloadButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MOUSE_DOWN || !canClick)
+        if (type != MouseEventType.DOWN || !canClick)
             return;
         if (count == initialCount)
             return;
@@ -178,7 +178,7 @@ public class Cap6Game3Script : MainGameScript
 
     void clatiteTigaieClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.MOUSE_DOWN || !canClick)
+        if (type != MouseEventType.DOWN || !canClick)
             return;
         // clatite.Length is the stack's capacity; a pancake's index is the count before it is
         // added.
@@ -259,7 +259,7 @@ public class Cap6Game3Script : MainGameScript
         yield return new WaitForSeconds(ClipLength(bearAnimator, reaction));
         // The life is taken before the reaction plays, but the game only ends after the reaction
         // clip finishes.
-        if (lives <= 0) { die(); yield break; }
+        if (lives <= 0) { die(0); yield break; }
         PlayAnimation(bearAnimator, "bear_idle");
         StartCooking(false);
         SetInput(true);
@@ -326,11 +326,11 @@ public class Cap6Game3Script : MainGameScript
         bearAnimator.speed = 1;
         yield return new WaitForSeconds(0.25f);
         PlayAnimation(bearAnimator, bearGoodState);
-        yield return new WaitForSeconds(ClipLength(bearAnimator, "bear_ok"));
+        yield return new WaitForSeconds(ClipLength(bearAnimator, bearGoodState));
 
         roundIndex++;
         int totalRounds = Mathf.Clamp(ture, 1, rounds.Length);
-        if (roundIndex >= totalRounds) { die(true); yield break; }
+        if (roundIndex >= totalRounds) { die(1); yield break; }
         // Runs the next round inside this coroutine, so input stays off until its bubble has
         // finished appearing.
         yield return DoStart();

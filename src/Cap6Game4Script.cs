@@ -125,7 +125,7 @@ public class Cap6Game4Script : MainGameScript
 
     private void CellClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.OnMouseDown || !canClick) return;
+        if (type != MouseEventType.DOWN || !canClick) return;
         // Only tiles that are resting, not moving and not reserved for clearing can be selected or
         // swapped.
         if (!cellIndices.TryGetValue(target, out int index) || !IsSettled(index)) return;

@@ -39,8 +39,8 @@ namespace DG.Tweening {
                 if (tween.target is Object target && target == null) {
                     tween.End(false);
                 }
-                if (tween.active && !tween.complete) {
-                    tween.Goto(tween.position + deltaTime);
+                if (tween.active && !tween.complete && !tween.paused) {
+                    tween.Goto(tween.position + deltaTime * tween.timeScale);
                 }
             }
             tweens.RemoveAll(tween => !tween.active);
@@ -55,6 +55,18 @@ namespace DG.Tweening {
             private void OnDestroy() {
                 tweens.Clear();
             }
+        }
+    }
+
+    public static class DOVirtual {
+
+        /// <summary>Calls back with the eased value from one to the other, each update.</summary>
+        public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate) {
+            return new Tweener(null, duration, () => eased => onVirtualUpdate(from + (to - from) * eased));
+        }
+
+        public static Tweener Vector3(UnityEngine.Vector3 from, UnityEngine.Vector3 to, float duration, TweenCallback<UnityEngine.Vector3> onVirtualUpdate) {
+            return new Tweener(null, duration, () => eased => onVirtualUpdate(from + (to - from) * eased));
         }
     }
 }

@@ -1,5 +1,6 @@
 // Replacement for EduUtils.Events, written from its callers: the engine's mouse messages on an object
 // with a Collider2D become MouseEvent calls with one MouseEventType a meaning.
+using EduUtils.Visual;
 using UnityEngine;
 
 namespace EduUtils.Events {
@@ -14,6 +15,9 @@ namespace EduUtils.Events {
 
         /// <summary>False: no event is raised.</summary>
         public bool canProces = true;
+
+        /// <summary>Double clicks are not told apart: each click is raised at once.</summary>
+        public bool hasDoubleClick;
 
         protected abstract T Target { get; }
 
@@ -49,6 +53,12 @@ namespace EduUtils.Events {
     public class MouseEventSystem : GenericMouseEvent<GameObject> {
 
         protected override GameObject Target => gameObject;
+    }
+
+    /// <summary>Mouse events of the ObjectSequence on its GameObject.</summary>
+    public class SequenceMouseEvent : GenericMouseEvent<ObjectSequence> {
+
+        protected override ObjectSequence Target => GetComponent<ObjectSequence>();
     }
 
     public class MouseEventProccessor : MonoBehaviour {

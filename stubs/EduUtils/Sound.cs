@@ -1,5 +1,7 @@
 // Replacement for EduUtils.Sound, written from its callers: nothing is heard; playing a clip writes
 // "sound NAME" to standard output.
+using System.Collections.Generic;
+using EduUtils.Interface;
 using UnityEngine;
 
 namespace EduUtils.Sound {
@@ -23,9 +25,18 @@ namespace EduUtils.Sound {
         /// <summary>Registers a clip on a volume layer, "SFX" or "VOICE".</summary>
         public SoundClip addSound(AudioClip clip, string layer) => new SoundClip(clip, layer);
 
-        public void Play(SoundClip clip) {
-            Debug.Log("sound " + clip.clip.name);
+        public List<SoundClip> addSounds(AudioClip[] clips, string layer) {
+            List<SoundClip> added = new List<SoundClip>();
+            foreach (AudioClip clip in clips) {
+                added.Add(addSound(clip, layer));
+            }
+            return added;
         }
+
+        public AudibleSound Play(SoundClip clip) => clip.Play();
+
+        /// <summary>Plays a clip that belongs to that object, such as a spoken request.</summary>
+        public AudibleSound Play(SoundClip clip, GameObject owner, bool flag) => clip.Play();
     }
 
     public class SoundClip {
@@ -37,5 +48,12 @@ namespace EduUtils.Sound {
             this.clip = clip;
             this.layer = layer;
         }
+
+        public float Length => clip.length;
+
+        /// <summary>The clip's volume against its layer's, from 0 to 1.</summary>
+        public float RelativeVolume { get; set; } = 1f;
+
+        public AudibleSound Play() => new AudibleSound(clip);
     }
 }

@@ -10,6 +10,10 @@ namespace EduUtils.Visual {
         public bool startRandom;
         private int currentIndex;
 
+        public GameObject CurrentChild => children[currentIndex];
+
+        public int CurrentChildIndex => currentIndex;
+
         private void Awake() {
             setCurrentChildIndex(currentIndex);
         }
@@ -31,15 +35,14 @@ namespace EduUtils.Visual {
 
     public class ParticleSystemCleaner : MonoBehaviour {
 
-        private ParticleSystem system;
+        public ParticleSystem attachedParticleSystem => GetComponent<ParticleSystem>();
 
         private void Start() {
-            system = GetComponent<ParticleSystem>();
-            system.Play(true);
+            attachedParticleSystem.Play(true);
         }
 
         private void Update() {
-            if (!system.IsAlive(true)) {
+            if (!attachedParticleSystem.IsAlive(true)) {
                 Destroy(gameObject);
             }
         }

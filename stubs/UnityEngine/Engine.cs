@@ -10,13 +10,14 @@ namespace UnityEngine {
     public static class Engine {
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        internal static readonly List<Object> destroyQueue = new List<Object>();
+        internal static readonly List<(Object target, double time)> destroyQueue = new List<(Object, double)>();
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
+        internal static bool pointerDown;
         internal static int frame;
         internal static double time;
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         private static Vector3 pointer;
-        private static bool pointerDown;
         private static bool wasDown;
         private static GameObject hovered;
         private static GameObject pressed;
@@ -50,18 +51,22 @@ namespace UnityEngine {
                 }
             }
             SendToStarted("LateUpdate");
+            keysDown.Clear();
             DestroyQueued();
         }
 
         /// <summary>Destroys the whole scene and sets the clock, the pointer and the keys back.</summary>
         public static void Reset() {
-            destroyQueue.AddRange(objects);
-            DestroyQueued();
+            destroyQueue.Clear();
+            foreach (GameObject gameObject in objects.ToArray()) {
+                DestroyNow(gameObject);
+            }
             frame = 0;
             time = 0;
             Time.time = 0f;
             Time.deltaTime = 0f;
             keys.Clear();
+            keysDown.Clear();
             pointerDown = wasDown = false;
             hovered = pressed = null;
         }
@@ -77,7 +82,9 @@ namespace UnityEngine {
 
         public static void SetKey(KeyCode key, bool down) {
             if (down) {
-                keys.Add(key);
+                if (keys.Add(key)) {
+                    keysDown.Add(key);
+                }
             } else {
                 keys.Remove(key);
             }
@@ -219,11 +226,11 @@ namespace UnityEngine {
         }
 
         private static void DestroyQueued() {
-            while (destroyQueue.Count > 0) {
-                Object[] queued = destroyQueue.ToArray();
-                destroyQueue.Clear();
-                foreach (Object target in queued) {
-                    DestroyNow(target);
+            List<(Object target, double time)> due;
+            while ((due = destroyQueue.FindAll(entry => entry.time <= time)).Count > 0) {
+                destroyQueue.RemoveAll(entry => entry.time <= time);
+                foreach ((Object target, double time) entry in due) {
+                    DestroyNow(entry.target);
                 }
             }
         }
@@ -273,6 +280,29 @@ namespace UnityEngine {
     public static class Input {
 
         public static bool GetKey(KeyCode key) => Engine.keys.Contains(key);
+
+        /// <summary>True in the frame the key went down.</summary>
+        public static bool GetKeyDown(KeyCode key) => Engine.keysDown.Contains(key);
+
+        public static bool GetMouseButton(int button) => button == 0 && Engine.pointerDown;
+
+        /// <summary>The host has a mouse and no touch screen.</summary>
+        public static int touchCount => 0;
+    }
+
+    public enum RuntimePlatform { LinuxPlayer, WebGLPlayer }
+
+    public static class Application {
+
+        /// <summary>The host is a console program, not a web player.</summary>
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+    }
+
+    public static class Physics2D {
+
+        /// <summary>Collider bounds are computed from the transforms when read, so they are always in step.</summary>
+        public static void SyncTransforms() {
+        }
     }
 
     public static class Debug {
@@ -292,6 +322,9 @@ namespace UnityEngine {
 
         /// <summary>An int from min up to max, max excluded.</summary>
         public static int Range(int min, int max) => max > min ? random.Next(min, max) : min;
+
+        /// <summary>A float from 0 to 1, both included.</summary>
+        public static float value => (float)random.NextDouble();
 
         /// <summary>A float from min to max, both included.</summary>
         public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);

@@ -9,7 +9,7 @@ namespace UnityEngine {
 
         [NonSerialized] internal bool activeFlag = true;
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
-        [NonSerialized] private readonly Transform ownTransform;
+        [NonSerialized] private Transform ownTransform;
 
         public GameObject(string name) {
             this.name = name;
@@ -17,6 +17,17 @@ namespace UnityEngine {
             ownTransform.owner = this;
             components.Add(ownTransform);
             Engine.objects.Add(this);
+        }
+
+        /// <summary>An object with those components; RectTransform takes the place of the Transform.</summary>
+        public GameObject(string name, params Type[] components) : this(name) {
+            foreach (Type type in components) {
+                if (type == typeof(RectTransform)) {
+                    UseRectTransform();
+                } else {
+                    Add((Component)Activator.CreateInstance(type, true));
+                }
+            }
         }
 
         public Transform transform => ownTransform;
@@ -32,14 +43,7 @@ namespace UnityEngine {
             }
         }
 
-        public T AddComponent<T>() where T : Component {
-            T component = (T)Activator.CreateInstance(typeof(T), true);
-            component.owner = this;
-            components.Add(component);
-            component.OnAdded();
-            Engine.Refresh(this);
-            return component;
-        }
+        public T AddComponent<T>() where T : Component => (T)Add((T)Activator.CreateInstance(typeof(T), true));
 
         public T GetComponent<T>() {
             foreach (Component component in components) {
@@ -48,6 +52,59 @@ namespace UnityEngine {
                 }
             }
             return default;
+        }
+
+        /// <summary>The first T on this object or its children, depth first, among active objects.</summary>
+        public T GetComponentInChildren<T>() {
+            T[] found = GetComponentsInChildren<T>(false);
+            return found.Length > 0 ? found[0] : default;
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
+            List<T> found = new List<T>();
+            Collect(this, includeInactive, found);
+            return found.ToArray();
+        }
+
+        private static void Collect<T>(GameObject gameObject, bool includeInactive, List<T> found) {
+            if (!includeInactive && !gameObject.activeInHierarchy) {
+                return;
+            }
+            foreach (Component component in gameObject.components) {
+                if (component is T match && !component.destroyed) {
+                    found.Add(match);
+                }
+            }
+            foreach (Transform child in gameObject.transform.children) {
+                Collect(child.gameObject, includeInactive, found);
+            }
+        }
+
+        private Component Add(Component component) {
+            component.owner = this;
+            components.Add(component);
+            component.OnAdded();
+            Engine.Refresh(this);
+            return component;
+        }
+
+        /// <summary>Puts a RectTransform in the place of the Transform, as UI components need.</summary>
+        internal void UseRectTransform() {
+            if (ownTransform is RectTransform) {
+                return;
+            }
+            Transform old = ownTransform;
+            RectTransform rect = new RectTransform { owner = this, localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
+            rect.parentTransform = old.parentTransform;
+            if (rect.parentTransform is not null) {
+                rect.parentTransform.children[rect.parentTransform.children.IndexOf(old)] = rect;
+            }
+            foreach (Transform child in old.children) {
+                child.parentTransform = rect;
+                rect.children.Add(child);
+            }
+            components[components.IndexOf(old)] = rect;
+            ownTransform = rect;
         }
     }
 
@@ -67,6 +124,8 @@ namespace UnityEngine {
         internal override bool IsDestroyed => destroyed || owner is null || owner.destroyed;
 
         public T GetComponent<T>() => owner.GetComponent<T>();
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
 
         /// <summary>Called once when AddComponent puts the component on its object.</summary>
         internal virtual void OnAdded() {
@@ -97,6 +156,8 @@ namespace UnityEngine {
         }
     }
 
+    public enum Space { World, Self }
+
     public class Transform : Component {
 
         [NonSerialized] internal Transform parentTransform;
@@ -122,6 +183,8 @@ namespace UnityEngine {
             set { localRotation = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
+        public Vector3 localEulerAngles => localRotation.eulerAngles;
+
         public Vector3 lossyScale => parentTransform is null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
         public Vector3 TransformPoint(Vector3 point) {
@@ -129,9 +192,37 @@ namespace UnityEngine {
             return parentTransform is null ? inParent : parentTransform.TransformPoint(inParent);
         }
 
+        /// <summary>The direction and length of a local vector in the world, without the position.</summary>
+        public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
+
         public Vector3 InverseTransformPoint(Vector3 point) {
             Vector3 inParent = parentTransform is null ? point : parentTransform.InverseTransformPoint(point);
             return Divide(Quaternion.Inverse(localRotation) * (inParent - localPosition), localScale);
+        }
+
+        /// <summary>True for this transform and for those below the other one.</summary>
+        public bool IsChildOf(Transform other) {
+            for (Transform t = this; t is not null; t = t.parentTransform) {
+                if (t == other) {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
+        /// <summary>Turns by those angles, around the local axes (Self) or the world's.</summary>
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) {
+            Quaternion turn = Quaternion.Euler(xAngle, yAngle, zAngle);
+            if (relativeTo == Space.Self) {
+                localRotation = localRotation * turn;
+            } else {
+                rotation = turn * rotation;
+            }
         }
 
         public void SetParent(Transform newParent, bool worldPositionStays) {

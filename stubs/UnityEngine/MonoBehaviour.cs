@@ -22,6 +22,12 @@ namespace UnityEngine {
             return coroutine;
         }
 
+        public void StopCoroutine(Coroutine routine) {
+            if (routine != null) {
+                routine.done = true;
+            }
+        }
+
         public void StopAllCoroutines() {
             foreach (Coroutine coroutine in coroutines) {
                 coroutine.done = true;
@@ -49,6 +55,18 @@ namespace UnityEngine {
         public WaitForSeconds(float seconds) {
             this.seconds = seconds;
         }
+    }
+
+    /// <summary>Waits on the frame clock too, as the host steps no other time.</summary>
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction {
+
+        private readonly double until;
+
+        public WaitForSecondsRealtime(float time) {
+            until = Engine.time + time;
+        }
+
+        public override bool keepWaiting => Engine.time < until - 0.00001;
     }
 
     public abstract class CustomYieldInstruction : IEnumerator {

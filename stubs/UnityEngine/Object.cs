@@ -35,21 +35,45 @@ namespace UnityEngine {
 
         public override string ToString() => name;
 
-        /// <summary>Destroys at the end of the frame, as the engine does.</summary>
-        public static void Destroy(Object obj) {
+        /// <summary>Destroys at the end of the frame, as the engine does, or after that delay.</summary>
+        public static void Destroy(Object obj, float t = 0f) {
             if (obj is not null) {
-                Engine.destroyQueue.Add(obj);
+                Engine.destroyQueue.Add((obj, Engine.time + t));
             }
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
-            T clone = Clone(original, null);
-            Transform transform = ((clone as GameObject) ?? (clone as Component).gameObject).transform;
+            return Instantiate(original, position, rotation, null);
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
+            T clone = Clone(original, parent);
+            Transform transform = TransformOf(clone);
             transform.position = position;
             transform.rotation = rotation;
             Engine.Refresh(transform.gameObject);
             return clone;
         }
+
+        /// <summary>A copy under that parent, keeping the original's local position, rotation and scale.</summary>
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
+
+        /// <summary>A copy under that parent; worldPositionStays keeps the original's place in the world.</summary>
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
+            T clone = Clone(original, worldPositionStays ? null : parent);
+            Transform transform = TransformOf(clone);
+            if (worldPositionStays) {
+                Transform source = TransformOf(original);
+                transform.localPosition = source.position;
+                transform.localRotation = source.rotation;
+                transform.localScale = source.lossyScale;
+                transform.SetParent(parent, true);
+            }
+            Engine.Refresh(transform.gameObject);
+            return clone;
+        }
+
+        private static Transform TransformOf(Object obj) => ((obj as GameObject) ?? (obj as Component).gameObject).transform;
 
         /// <summary>Copies the hierarchy of a GameObject or a component's GameObject. References that
         /// lead inside the original point at the copy's own objects; event subscribers are not copied.</summary>

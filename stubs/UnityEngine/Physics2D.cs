@@ -36,4 +36,41 @@ namespace UnityEngine {
             }
         }
     }
+
+    public class CircleCollider2D : Collider2D {
+
+        public Vector2 offset { get; set; }
+        public float radius { get; set; } = 0.5f;
+
+        /// <summary>The world box around the circle, scaled by the larger of the x and y scales.</summary>
+        public override Bounds bounds {
+            get {
+                Vector3 scale = transform.lossyScale;
+                float worldRadius = radius * System.Math.Max(System.Math.Abs(scale.x), System.Math.Abs(scale.y));
+                return new Bounds(transform.TransformPoint(offset), new Vector3(2f * worldRadius, 2f * worldRadius, 0f));
+            }
+        }
+
+        /// <summary>Fits the sprite of the object, as the engine does when the collider is added.</summary>
+        internal override void OnAdded() {
+            Sprite sprite = GetComponent<SpriteRenderer>()?.sprite;
+            if (sprite != null) {
+                offset = sprite.bounds.center;
+                radius = System.Math.Max(sprite.bounds.extents.x, sprite.bounds.extents.y);
+            }
+        }
+    }
+
+    public enum RigidbodyType2D { Dynamic }
+
+    /// <summary>No physics is simulated: the values are kept.</summary>
+    public class Rigidbody2D : Component {
+
+        public RigidbodyType2D bodyType { get; set; }
+        public bool simulated { get; set; } = true;
+        public Vector2 velocity { get; set; }
+        public float angularVelocity { get; set; }
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+    }
 }
