@@ -24,28 +24,14 @@ namespace Player {
             game.haineIarnaSequence = new ObjectSequence[4];
             game.haineVaraSequence = new ObjectSequence[4];
             for (int i = 0; i < 4; i++) {
-                GameObject box = Scene.Add("boxHaine[" + i + "]", root.transform, -4.5f + 3f * i, 0f);
-                Scene.Sprite(box, "cutie", 2.5f, 2.5f);
-                box.AddComponent<BoxCollider2D>();
+                GameObject box = Scene.Button("boxHaine[" + i + "]", root.transform, -4.5f + 3f * i, 0f, "cutie", 2.5f, 2.5f);
                 game.boxHaine[i] = box;
-                game.haineIarnaSequence[i] = Sequence("haineIarnaSequence[" + i + "]", box.transform, Winter);
-                game.haineVaraSequence[i] = Sequence("haineVaraSequence[" + i + "]", box.transform, Summer);
+                game.haineIarnaSequence[i] = Scene.Sequence("haineIarnaSequence[" + i + "]", box.transform, Winter, 2f, 2f);
+                game.haineVaraSequence[i] = Scene.Sequence("haineVaraSequence[" + i + "]", box.transform, Summer, 2f, 2f);
             }
-            game.paginaAnimator = Scene.Add("paginaAnimator", root.transform).AddComponent<Animator>();
-            game.paginaAnimator.runtimeAnimatorController = new RuntimeAnimatorController(Scene.Animation("page", 1f));
+            game.paginaAnimator = Scene.Animator(Scene.Add("paginaAnimator", root.transform), 1f, "page");
             root.SetActive(true);
             return game;
-        }
-
-        private static ObjectSequence Sequence(string name, Transform box, string[] items) {
-            GameObject holder = Scene.Add(name, box);
-            ObjectSequence sequence = holder.AddComponent<ObjectSequence>();
-            sequence.children = new GameObject[items.Length];
-            for (int i = 0; i < items.Length; i++) {
-                sequence.children[i] = Scene.Add(items[i], holder.transform);
-                Scene.Sprite(sequence.children[i], items[i], 2f, 2f);
-            }
-            return sequence;
         }
     }
 }

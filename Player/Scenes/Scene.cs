@@ -1,3 +1,4 @@
+using System.Reflection;
 using EduUtils.GameUtil;
 using EduUtils.Visual;
 using UnityEngine;
@@ -28,19 +29,55 @@ namespace Player {
             return gameObject;
         }
 
-        /// <summary>A SpriteRenderer showing a blank sprite of that name and size in world units.</summary>
-        internal static SpriteRenderer Sprite(GameObject gameObject, string spriteName, float width, float height) {
+        /// <summary>A blank sprite of that name and size in world units, pivot in the middle.</summary>
+        internal static Sprite Blank(string name, float width, float height) {
             Texture2D texture = new Texture2D((int)(width * PixelsPerUnit), (int)(height * PixelsPerUnit), TextureFormat.RGBA32, false);
             Sprite sprite = UnityEngine.Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), PixelsPerUnit);
-            sprite.name = spriteName;
+            sprite.name = name;
+            return sprite;
+        }
+
+        /// <summary>A SpriteRenderer showing a blank sprite of that name and size in world units.</summary>
+        internal static SpriteRenderer Sprite(GameObject gameObject, string spriteName, float width, float height) {
             SpriteRenderer renderer = gameObject.AddComponent<SpriteRenderer>();
-            renderer.sprite = sprite;
+            renderer.sprite = Blank(spriteName, width, height);
             return renderer;
+        }
+
+        /// <summary>A clickable object: a sprite with a BoxCollider2D fitted to it.</summary>
+        internal static GameObject Button(string name, Transform parent, float x, float y, string spriteName, float width, float height) {
+            GameObject button = Add(name, parent, x, y);
+            Sprite(button, spriteName, width, height);
+            button.AddComponent<BoxCollider2D>();
+            return button;
+        }
+
+        /// <summary>An ObjectSequence with one child a sprite, each named after its sprite.</summary>
+        internal static ObjectSequence Sequence(string name, Transform parent, string[] sprites, float width, float height, float x = 0f, float y = 0f) {
+            ObjectSequence sequence = Add(name, parent, x, y).AddComponent<ObjectSequence>();
+            sequence.children = new GameObject[sprites.Length];
+            for (int i = 0; i < sprites.Length; i++) {
+                sequence.children[i] = Add(sprites[i], sequence.transform);
+                Sprite(sequence.children[i], sprites[i], width, height);
+            }
+            return sequence;
+        }
+
+        /// <summary>An Animator whose controller has those states, each a clip of that many seconds.</summary>
+        internal static Animator Animator(GameObject gameObject, float seconds, params string[] states) {
+            Animator animator = gameObject.AddComponent<Animator>();
+            animator.runtimeAnimatorController = new RuntimeAnimatorController(System.Array.ConvertAll(states, state => Animation(state, seconds)));
+            return animator;
         }
 
         internal static AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
 
         internal static AnimationClip Animation(string name, float seconds) => new AnimationClip { name = name, length = seconds };
+
+        /// <summary>Sets a field as the serializer would, private [SerializeField] ones included.</summary>
+        internal static void Set(object target, string field, object value) {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
 
         /// <summary>A LifeHUD at the top left with that many hearts.</summary>
         internal static LifeHUD Lives(Transform parent, int count) {
