@@ -57,10 +57,10 @@ namespace UnityEngine {
 
         /// <summary>Destroys the whole scene and sets the clock, the pointer and the keys back.</summary>
         public static void Reset() {
-            destroyQueue.Clear();
             foreach (GameObject gameObject in objects.ToArray()) {
                 DestroyNow(gameObject);
             }
+            destroyQueue.Clear();
             frame = 0;
             time = 0;
             Time.time = 0f;
@@ -236,9 +236,13 @@ namespace UnityEngine {
         }
 
         /// <summary>OnDisable and OnDestroy for the behaviours of the object and its children, then the
-        /// objects leave the scene and compare equal to null.</summary>
+        /// objects leave the scene and compare equal to null; an asset (sprite, texture) only turns null.</summary>
         private static void DestroyNow(Object target) {
             if (target.IsDestroyed || target is Transform) {
+                return;
+            }
+            if (target is not GameObject && target is not Component) {
+                target.destroyed = true;
                 return;
             }
             GameObject gameObject = target as GameObject;
@@ -257,7 +261,7 @@ namespace UnityEngine {
             }
             foreach (Component component in doomed) {
                 component.destroyed = true;
-                if (gameObject == null) {
+                if (gameObject is null) {
                     component.owner.components.Remove(component);
                 } else if (component is Transform transform) {
                     transform.gameObject.destroyed = true;
