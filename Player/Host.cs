@@ -16,6 +16,7 @@ namespace Player {
 
         public static readonly SortedDictionary<string, Func<MainGameScript>> Games = new SortedDictionary<string, Func<MainGameScript>>(StringComparer.Ordinal) {
             ["Cap1Game1"] = Cap1Game1Scene.Build,
+            ["Cap2Game3"] = Cap2Game3Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
@@ -95,8 +96,8 @@ namespace Player {
             }
         }
 
-        /// <summary>Each active object in the scene's hierarchy with its position, and its sprite, scale
-        /// and animator state where it has them.</summary>
+        /// <summary>Each active object in the scene's hierarchy with its position, and its sprite, scale,
+        /// rotation and animator state where it has them.</summary>
         private static void Show() {
             foreach ((string path, GameObject gameObject) in Listing()) {
                 StringBuilder line = new StringBuilder(path);
@@ -109,6 +110,10 @@ namespace Player {
                 float scale = gameObject.transform.lossyScale.x;
                 if (Math.Abs(scale - 1f) > 0.005f) {
                     line.Append(Format("  scale {0:0.00}", scale));
+                }
+                int angle = (int)Math.Round(gameObject.transform.rotation.eulerAngles.z) % 360;
+                if (angle != 0) {
+                    line.Append("  rotation " + angle);
                 }
                 Animator animator = gameObject.GetComponent<Animator>();
                 if (animator != null && animator.runtimeAnimatorController != null) {

@@ -54,11 +54,17 @@ namespace Player {
 
         /// <summary>An ObjectSequence with one child a sprite, each named after its sprite.</summary>
         internal static ObjectSequence Sequence(string name, Transform parent, string[] sprites, float width, float height, float x = 0f, float y = 0f) {
+            return Sequence(name, parent, System.Array.ConvertAll(sprites, sprite => Blank(sprite, width, height)), x, y);
+        }
+
+        /// <summary>An ObjectSequence with one child a sprite, each named after its sprite; sequences
+        /// that list the same artwork share these Sprite objects.</summary>
+        internal static ObjectSequence Sequence(string name, Transform parent, Sprite[] sprites, float x = 0f, float y = 0f) {
             ObjectSequence sequence = Add(name, parent, x, y).AddComponent<ObjectSequence>();
             sequence.children = new GameObject[sprites.Length];
             for (int i = 0; i < sprites.Length; i++) {
-                sequence.children[i] = Add(sprites[i], sequence.transform);
-                Sprite(sequence.children[i], sprites[i], width, height);
+                sequence.children[i] = Add(sprites[i].name, sequence.transform);
+                sequence.children[i].AddComponent<SpriteRenderer>().sprite = sprites[i];
             }
             return sequence;
         }
