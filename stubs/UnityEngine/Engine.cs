@@ -236,9 +236,13 @@ namespace UnityEngine {
         }
 
         /// <summary>OnDisable and OnDestroy for the behaviours of the object and its children, then the
-        /// objects leave the scene and compare equal to null.</summary>
+        /// objects leave the scene and compare equal to null; an asset (sprite, texture) only turns null.</summary>
         private static void DestroyNow(Object target) {
             if (target.IsDestroyed || target is Transform) {
+                return;
+            }
+            if (target is not GameObject && target is not Component) {
+                target.destroyed = true;
                 return;
             }
             GameObject gameObject = target as GameObject;
