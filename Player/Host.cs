@@ -19,6 +19,7 @@ namespace Player {
             ["Cap2Game1"] = Cap2Game1Scene.Build,
             ["Cap2Game3"] = Cap2Game3Scene.Build,
             ["Cap3Game1"] = Cap3Game1Scene.Build,
+            ["Cap3Game4"] = Cap3Game4Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
