@@ -11,6 +11,9 @@ namespace Player {
 
         private const float PixelsPerUnit = 100f;
 
+        /// <summary>The material the editor gives every SpriteRenderer.</summary>
+        private static readonly Material SpritesDefault = new Material(Shader.Find("Sprites/Default"));
+
         /// <summary>The root of a scene, inactive until the scene is built; activating it runs Awake and
         /// OnEnable, as a scene load does.</summary>
         internal static GameObject Root(string name) {
@@ -41,6 +44,7 @@ namespace Player {
         internal static SpriteRenderer Sprite(GameObject gameObject, string spriteName, float width, float height) {
             SpriteRenderer renderer = gameObject.AddComponent<SpriteRenderer>();
             renderer.sprite = Blank(spriteName, width, height);
+            renderer.sharedMaterial = SpritesDefault;
             return renderer;
         }
 

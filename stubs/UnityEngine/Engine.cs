@@ -57,10 +57,10 @@ namespace UnityEngine {
 
         /// <summary>Destroys the whole scene and sets the clock, the pointer and the keys back.</summary>
         public static void Reset() {
-            destroyQueue.Clear();
             foreach (GameObject gameObject in objects.ToArray()) {
                 DestroyNow(gameObject);
             }
+            destroyQueue.Clear();
             frame = 0;
             time = 0;
             Time.time = 0f;
@@ -236,12 +236,16 @@ namespace UnityEngine {
         }
 
         /// <summary>OnDisable and OnDestroy for the behaviours of the object and its children, then the
-        /// objects leave the scene and compare equal to null.</summary>
+        /// objects leave the scene and compare equal to null; an asset (sprite, mesh, material) just does.</summary>
         private static void DestroyNow(Object target) {
             if (target.IsDestroyed || target is Transform) {
                 return;
             }
             GameObject gameObject = target as GameObject;
+            if (gameObject == null && target is not Component) {
+                target.destroyed = true;
+                return;
+            }
             List<Component> doomed = gameObject != null ? Tree(gameObject) : new List<Component> { target as Component };
             foreach (Component component in doomed) {
                 if (component is Behaviour behaviour) {
