@@ -42,8 +42,13 @@ namespace Player {
 
         /// <summary>A SpriteRenderer showing a blank sprite of that name and size in world units.</summary>
         internal static SpriteRenderer Sprite(GameObject gameObject, string spriteName, float width, float height) {
+            return Sprite(gameObject, Blank(spriteName, width, height));
+        }
+
+        /// <summary>A SpriteRenderer showing that sprite.</summary>
+        internal static SpriteRenderer Sprite(GameObject gameObject, Sprite sprite) {
             SpriteRenderer renderer = gameObject.AddComponent<SpriteRenderer>();
-            renderer.sprite = Blank(spriteName, width, height);
+            renderer.sprite = sprite;
             renderer.sharedMaterial = SpritesDefault;
             return renderer;
         }
@@ -68,7 +73,7 @@ namespace Player {
             sequence.children = new GameObject[sprites.Length];
             for (int i = 0; i < sprites.Length; i++) {
                 sequence.children[i] = Add(sprites[i].name, sequence.transform);
-                sequence.children[i].AddComponent<SpriteRenderer>().sprite = sprites[i];
+                Sprite(sequence.children[i], sprites[i]);
             }
             return sequence;
         }
