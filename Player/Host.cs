@@ -18,6 +18,7 @@ namespace Player {
             ["Cap1Game1"] = Cap1Game1Scene.Build,
             ["Cap2Game1"] = Cap2Game1Scene.Build,
             ["Cap2Game3"] = Cap2Game3Scene.Build,
+            ["Cap2Game4"] = Cap2Game4Scene.Build,
             ["Cap3Game1"] = Cap3Game1Scene.Build,
             ["Cap3Game4"] = Cap3Game4Scene.Build,
             ["Cap4Game2"] = Cap4Game2Scene.Build,
