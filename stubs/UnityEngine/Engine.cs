@@ -57,10 +57,10 @@ namespace UnityEngine {
 
         /// <summary>Destroys the whole scene and sets the clock, the pointer and the keys back.</summary>
         public static void Reset() {
-            destroyQueue.Clear();
             foreach (GameObject gameObject in objects.ToArray()) {
                 DestroyNow(gameObject);
             }
+            destroyQueue.Clear();
             frame = 0;
             time = 0;
             Time.time = 0f;
@@ -239,6 +239,10 @@ namespace UnityEngine {
         /// objects leave the scene and compare equal to null.</summary>
         private static void DestroyNow(Object target) {
             if (target.IsDestroyed || target is Transform) {
+                return;
+            }
+            if (!(target is GameObject) && !(target is Component)) {
+                target.destroyed = true;
                 return;
             }
             GameObject gameObject = target as GameObject;
