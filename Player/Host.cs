@@ -16,6 +16,7 @@ namespace Player {
 
         public static readonly SortedDictionary<string, Func<MainGameScript>> Games = new SortedDictionary<string, Func<MainGameScript>>(StringComparer.Ordinal) {
             ["Cap1Game1"] = Cap1Game1Scene.Build,
+            ["Cap1Game4"] = Cap1Game4Scene.Build,
             ["Cap2Game1"] = Cap2Game1Scene.Build,
             ["Cap2Game3"] = Cap2Game3Scene.Build,
             ["Cap2Game4"] = Cap2Game4Scene.Build,
