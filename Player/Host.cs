@@ -18,6 +18,7 @@ namespace Player {
             ["Cap1Game1"] = Cap1Game1Scene.Build,
             ["Cap1Game4"] = Cap1Game4Scene.Build,
             ["Cap2Game1"] = Cap2Game1Scene.Build,
+            ["Cap2Game2"] = Cap2Game2Scene.Build,
             ["Cap2Game3"] = Cap2Game3Scene.Build,
             ["Cap2Game4"] = Cap2Game4Scene.Build,
             ["Cap3Game1"] = Cap3Game1Scene.Build,
