@@ -17,6 +17,7 @@ namespace Player {
         public static readonly SortedDictionary<string, Func<MainGameScript>> Games = new SortedDictionary<string, Func<MainGameScript>>(StringComparer.Ordinal) {
             ["Cap1Game1"] = Cap1Game1Scene.Build,
             ["Cap4Game2"] = Cap4Game2Scene.Build,
+            ["Cap4Game3"] = Cap4Game3Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
