@@ -24,6 +24,7 @@ namespace Player {
             ["Cap3Game1"] = Cap3Game1Scene.Build,
             ["Cap3Game4"] = Cap3Game4Scene.Build,
             ["Cap4Game2"] = Cap4Game2Scene.Build,
+            ["Cap4Game3"] = Cap4Game3Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
