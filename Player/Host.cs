@@ -17,6 +17,7 @@ namespace Player {
         public static readonly SortedDictionary<string, Func<MainGameScript>> Games = new SortedDictionary<string, Func<MainGameScript>>(StringComparer.Ordinal) {
             ["Cap1Game1"] = Cap1Game1Scene.Build,
             ["Cap1Game2"] = Cap1Game2Scene.Build,
+            ["Cap1Game3"] = Cap1Game3Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";

@@ -153,12 +153,13 @@ namespace DG.Tweening {
             return this;
         }
 
-        /// <summary>Each part at its own time; one the sequence has gone back before goes back to its start.</summary>
+        /// <summary>Each part at its own time; one the sequence has gone back before goes back to its start.
+        /// At the sequence's end each finite part is at its own end, whatever the float rounding of at + span.</summary>
         internal override void Apply(float time) {
             float eased = duration > 0f ? Easing.Evaluate(ease, time / duration) * duration : time;
             foreach ((float at, Tween tween) in parts.ToArray()) {
                 if (eased >= at) {
-                    tween.Goto(eased - at);
+                    tween.Goto(time >= duration && !float.IsInfinity(tween.Span) ? Math.Max(eased - at, tween.Span) : eased - at);
                 } else if (tween.started && tween.Span > 0f) {
                     tween.Goto(0f);
                 }
