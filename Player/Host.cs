@@ -16,6 +16,8 @@ namespace Player {
 
         public static readonly SortedDictionary<string, Func<MainGameScript>> Games = new SortedDictionary<string, Func<MainGameScript>>(StringComparer.Ordinal) {
             ["Cap1Game1"] = Cap1Game1Scene.Build,
+            ["Cap1Game2"] = Cap1Game2Scene.Build,
+            ["Cap1Game3"] = Cap1Game3Scene.Build,
             ["Cap1Game4"] = Cap1Game4Scene.Build,
             ["Cap2Game1"] = Cap2Game1Scene.Build,
             ["Cap2Game2"] = Cap2Game2Scene.Build,
