@@ -19,10 +19,11 @@ namespace Player {
             game.plusButton = Scene.Button("plusButton", root.transform, -2f, -3.8f, "plus", 1f, 1f);
             game.reloadButton = Scene.Button("reloadButton", root.transform, 0f, -3.8f, "reload", 1f, 1f);
             game.okButton = Scene.Button("okButton", root.transform, 2f, -3.8f, "ok", 1f, 1f);
+            // A state here is its clip, so the two splash states whose clips have other names get both.
             game.iepureAnimator = Scene.Animator(Scene.Add("iepureAnimator", root.transform, -5f, -1f), 0.8f,
-                "rabbit_idle", "rabbit_shoot", "rabiit splash", "rabbit_splash_2", "rabbit_happy", "rabbit_sad");
+                "rabbit_idle", "rabbit_shoot", "rabiit splash", "rabiit_splash", "rabbit_splash_2", "rabbit_happy", "rabbit_sad");
             game.mouseAnimator = Scene.Animator(Scene.Add("mouseAnimator", root.transform, 5f, -1f), 0.8f,
-                "mouse_idle", "mouse_hit", "mouse_splash1", "mouse_splash_1", "mouse_happy", "mouse_sad");
+                "mouse_idle", "mouse_hit", "mouse_splash1", "mouse_splash_1", "mouse_splash2", "mouse_happy", "mouse_sad");
             Scene.Set(game, "bulgareManaIepure", Scene.Sprite(Scene.Add("bulgareManaIepure", game.iepureAnimator.transform, 0.6f, 0.8f), "bulgare", 0.4f, 0.4f));
             Scene.Set(game, "bulgareManaMouse", Scene.Sprite(Scene.Add("bulgareManaMouse", game.mouseAnimator.transform, -0.6f, 0.8f), "bulgare", 0.4f, 0.4f));
             Scene.Set(game, "tintaIepure", Scene.Add("tintaIepure", game.iepureAnimator.transform, 0f, 0.5f).transform);
