@@ -257,7 +257,7 @@ namespace UnityEngine {
             }
             foreach (Component component in doomed) {
                 component.destroyed = true;
-                if (gameObject == null) {
+                if (gameObject is null) {
                     component.owner.components.Remove(component);
                 } else if (component is Transform transform) {
                     transform.gameObject.destroyed = true;
