@@ -24,6 +24,7 @@ namespace Player {
             ["Cap2Game3"] = Cap2Game3Scene.Build,
             ["Cap2Game4"] = Cap2Game4Scene.Build,
             ["Cap3Game1"] = Cap3Game1Scene.Build,
+            ["Cap3Game2"] = Cap3Game2Scene.Build,
             ["Cap3Game4"] = Cap3Game4Scene.Build,
             ["Cap4Game1"] = Cap4Game1Scene.Build,
             ["Cap4Game2"] = Cap4Game2Scene.Build,
