@@ -57,10 +57,10 @@ namespace UnityEngine {
 
         /// <summary>Destroys the whole scene and sets the clock, the pointer and the keys back.</summary>
         public static void Reset() {
-            destroyQueue.Clear();
             foreach (GameObject gameObject in objects.ToArray()) {
                 DestroyNow(gameObject);
             }
+            destroyQueue.Clear();
             frame = 0;
             time = 0;
             Time.time = 0f;
@@ -241,6 +241,10 @@ namespace UnityEngine {
             if (target.IsDestroyed || target is Transform) {
                 return;
             }
+            if (!(target is GameObject) && !(target is Component)) {
+                target.destroyed = true;
+                return;
+            }
             GameObject gameObject = target as GameObject;
             List<Component> doomed = gameObject != null ? Tree(gameObject) : new List<Component> { target as Component };
             foreach (Component component in doomed) {
@@ -257,7 +261,7 @@ namespace UnityEngine {
             }
             foreach (Component component in doomed) {
                 component.destroyed = true;
-                if (gameObject == null) {
+                if (gameObject is null) {
                     component.owner.components.Remove(component);
                 } else if (component is Transform transform) {
                     transform.gameObject.destroyed = true;
