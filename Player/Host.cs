@@ -17,6 +17,7 @@ namespace Player {
         public static readonly SortedDictionary<string, Func<MainGameScript>> Games = new SortedDictionary<string, Func<MainGameScript>>(StringComparer.Ordinal) {
             ["Cap1Game1"] = Cap1Game1Scene.Build,
             ["Cap4Game4"] = Cap4Game4Scene.Build,
+            ["Cap5Game1"] = Cap5Game1Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
