@@ -29,6 +29,8 @@ namespace Player {
             ["Cap4Game1"] = Cap4Game1Scene.Build,
             ["Cap4Game2"] = Cap4Game2Scene.Build,
             ["Cap4Game3"] = Cap4Game3Scene.Build,
+            ["Cap4Game4"] = Cap4Game4Scene.Build,
+            ["Cap5Game1"] = Cap5Game1Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
