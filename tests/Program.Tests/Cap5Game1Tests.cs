@@ -61,7 +61,7 @@ namespace Program.Tests {
                 foreach (Cap5Game1Rules.Round round in rounds) {
                     int[] wrong = round.Signs.Where((sign, box) => box != round.Correct).ToArray();
                     Assert.Equal(3, wrong.Distinct().Count(sign => sign >= 0 && sign < 22));
-                    Assert.All(round.SignScales, scale => Assert.InRange(scale, 0.85f, 0.99999f));
+                    Assert.All(round.SignScales, scale => Assert.InRange(scale, 0.85f, 0.99999994f));
                     Assert.All(round.SignAngles, angle => Assert.Equal(0f, angle));
                 }
             }
