@@ -31,6 +31,7 @@ namespace Player {
             ["Cap4Game3"] = Cap4Game3Scene.Build,
             ["Cap4Game4"] = Cap4Game4Scene.Build,
             ["Cap5Game1"] = Cap5Game1Scene.Build,
+            ["Cap6Game1"] = Cap6Game1Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
