@@ -32,6 +32,7 @@ namespace Player {
             ["Cap4Game4"] = Cap4Game4Scene.Build,
             ["Cap5Game1"] = Cap5Game1Scene.Build,
             ["Cap5Game2"] = Cap5Game2Scene.Build,
+            ["Cap6Game1"] = Cap6Game1Scene.Build,
             ["Cap6Game3"] = Cap6Game3Scene.Build,
         };
 
