@@ -34,6 +34,7 @@ namespace Player {
             ["Cap5Game2"] = Cap5Game2Scene.Build,
             ["Cap5Game3"] = Cap5Game3Scene.Build,
             ["Cap6Game1"] = Cap6Game1Scene.Build,
+            ["Cap6Game2"] = Cap6Game2Scene.Build,
             ["Cap6Game3"] = Cap6Game3Scene.Build,
         };
 
