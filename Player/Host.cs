@@ -31,6 +31,7 @@ namespace Player {
             ["Cap4Game3"] = Cap4Game3Scene.Build,
             ["Cap4Game4"] = Cap4Game4Scene.Build,
             ["Cap5Game1"] = Cap5Game1Scene.Build,
+            ["Cap5Game4"] = Cap5Game4Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
@@ -118,7 +119,7 @@ namespace Player {
                 Vector3 position = gameObject.transform.position;
                 line.Append(Format("  ({0:0.00}, {1:0.00})", position.x, position.y));
                 SpriteRenderer renderer = gameObject.GetComponent<SpriteRenderer>();
-                if (renderer != null && renderer.enabled && renderer.sprite != null) {
+                if (renderer != null && renderer.enabled && !renderer.forceRenderingOff && renderer.sprite != null) {
                     line.Append("  sprite " + renderer.sprite.name);
                 }
                 float scale = gameObject.transform.lossyScale.x;
