@@ -33,6 +33,7 @@ namespace Player {
             ["Cap5Game1"] = Cap5Game1Scene.Build,
             ["Cap5Game2"] = Cap5Game2Scene.Build,
             ["Cap5Game3"] = Cap5Game3Scene.Build,
+            ["Cap5Game4"] = Cap5Game4Scene.Build,
             ["Cap6Game1"] = Cap6Game1Scene.Build,
             ["Cap6Game2"] = Cap6Game2Scene.Build,
             ["Cap6Game3"] = Cap6Game3Scene.Build,
@@ -123,7 +124,7 @@ namespace Player {
                 Vector3 position = gameObject.transform.position;
                 line.Append(Format("  ({0:0.00}, {1:0.00})", position.x, position.y));
                 SpriteRenderer renderer = gameObject.GetComponent<SpriteRenderer>();
-                if (renderer != null && renderer.enabled && renderer.sprite != null) {
+                if (renderer != null && renderer.enabled && !renderer.forceRenderingOff && renderer.sprite != null) {
                     line.Append("  sprite " + renderer.sprite.name);
                 }
                 float scale = gameObject.transform.lossyScale.x;
