@@ -32,6 +32,7 @@ namespace Player {
             ["Cap4Game4"] = Cap4Game4Scene.Build,
             ["Cap5Game1"] = Cap5Game1Scene.Build,
             ["Cap6Game3"] = Cap6Game3Scene.Build,
+            ["Cap6Game4"] = Cap6Game4Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
