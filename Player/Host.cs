@@ -37,6 +37,7 @@ namespace Player {
             ["Cap6Game1"] = Cap6Game1Scene.Build,
             ["Cap6Game2"] = Cap6Game2Scene.Build,
             ["Cap6Game3"] = Cap6Game3Scene.Build,
+            ["Cap6Game4"] = Cap6Game4Scene.Build,
         };
 
         private const string Commands = "commands: show, click PATH, hover PATH, hold KEY SECONDS, press KEY, wait SECONDS";
