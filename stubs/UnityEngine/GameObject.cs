@@ -200,6 +200,16 @@ namespace UnityEngine {
             return Divide(Quaternion.Inverse(localRotation) * (inParent - localPosition), localScale);
         }
 
+        /// <summary>The world box around a local box carried through the transform.</summary>
+        internal Bounds WorldBounds(Bounds local) {
+            Bounds world = new Bounds(TransformPoint(local.min), Vector3.zero);
+            for (int corner = 1; corner < 8; corner++) {
+                Vector3 point = new Vector3((corner & 1) == 0 ? local.min.x : local.max.x, (corner & 2) == 0 ? local.min.y : local.max.y, (corner & 4) == 0 ? local.min.z : local.max.z);
+                world.Encapsulate(new Bounds(TransformPoint(point), Vector3.zero));
+            }
+            return world;
+        }
+
         /// <summary>True for this transform and for those below the other one.</summary>
         public bool IsChildOf(Transform other) {
             for (Transform t = this; t is not null; t = t.parentTransform) {

@@ -191,16 +191,6 @@ namespace UnityEngine {
 
         /// <summary>World bounds; a renderer without a shape of its own has none beyond its position.</summary>
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
-        /// <summary>The world box around a local box carried through the transform.</summary>
-        internal Bounds WorldBounds(Bounds local) {
-            Bounds world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
-            for (int corner = 1; corner < 8; corner++) {
-                Vector3 point = new Vector3((corner & 1) == 0 ? local.min.x : local.max.x, (corner & 2) == 0 ? local.min.y : local.max.y, (corner & 4) == 0 ? local.min.z : local.max.z);
-                world.Encapsulate(new Bounds(transform.TransformPoint(point), Vector3.zero));
-            }
-            return world;
-        }
     }
 
     public class SpriteRenderer : Renderer {
@@ -211,7 +201,7 @@ namespace UnityEngine {
         public bool flipY { get; set; }
         public SpriteMaskInteraction maskInteraction { get; set; }
 
-        public override Bounds bounds => sprite == null ? base.bounds : WorldBounds(sprite.bounds);
+        public override Bounds bounds => sprite == null ? base.bounds : transform.WorldBounds(sprite.bounds);
     }
 
     public class SpriteMask : Renderer {
@@ -224,7 +214,7 @@ namespace UnityEngine {
         public int backSortingLayerID { get; set; }
         public int backSortingOrder { get; set; }
 
-        public override Bounds bounds => sprite == null ? base.bounds : WorldBounds(sprite.bounds);
+        public override Bounds bounds => sprite == null ? base.bounds : transform.WorldBounds(sprite.bounds);
     }
 
     public class MeshRenderer : Renderer {
@@ -232,7 +222,7 @@ namespace UnityEngine {
         public override Bounds bounds {
             get {
                 Mesh mesh = GetComponent<MeshFilter>()?.sharedMesh;
-                return mesh == null ? base.bounds : WorldBounds(mesh.bounds);
+                return mesh == null ? base.bounds : transform.WorldBounds(mesh.bounds);
             }
         }
     }
