@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -108,14 +107,9 @@ namespace Program.Tests {
 
         /// <summary>The positions of the stones and animals on the road.</summary>
         private static (float x, float y)[] Obstacles(string shown) {
-            return shown.Split('\n').Where(line => Regex.IsMatch(line, @"^Cap1Game4/background/\w+Prefab\(Clone\)(#\d+)? ")).Select(Position).ToArray();
+            return shown.Split('\n').Where(line => Regex.IsMatch(line, @"^Cap1Game4/background/\w+Prefab\(Clone\)(#\d+)? ")).Select(Session.Position).ToArray();
         }
 
-        private static float Perla(string shown) => Position(shown.Split('\n').First(line => line.StartsWith("Cap1Game4/perlaAnimator "))).x;
-
-        private static (float x, float y) Position(string line) {
-            Match match = Regex.Match(line, @"\((-?[\d.]+), (-?[\d.]+)\)");
-            return (float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture));
-        }
+        private static float Perla(string shown) => Session.Position(shown.Split('\n').First(line => line.StartsWith("Cap1Game4/perlaAnimator "))).x;
     }
 }

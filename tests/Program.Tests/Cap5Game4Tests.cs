@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -103,7 +102,7 @@ namespace Program.Tests {
         private static void Steer(Session game, bool stars) {
             for (int step = 0; step < 600 && !game.Over; step++) {
                 string[] shown = game.Run("show").Split('\n');
-                float hedgehog = Position(shown.First(line => line.StartsWith("Cap5Game4/ariciAnimator "))).x;
+                float hedgehog = Session.Position(shown.First(line => line.StartsWith("Cap5Game4/ariciAnimator "))).x;
                 (float x, float y)[] obstacles = Items(shown, "badEelementsPrefab");
                 // A row has passed once its obstacles are below the hedgehog's reach (it sits at y -3.2); the
                 // hedgehog moves for a row between y 2 and -1.5, before the row reaches it.
@@ -122,12 +121,7 @@ namespace Program.Tests {
 
         /// <summary>The positions of the copies of that prefab on the run.</summary>
         private static (float x, float y)[] Items(string[] shown, string prefab) {
-            return shown.Where(line => Regex.IsMatch(line, @"^Cap5Game4/" + prefab + @"\(Clone\)(#\d+)?  ")).Select(Position).ToArray();
-        }
-
-        private static (float x, float y) Position(string line) {
-            Match match = Regex.Match(line, @"\((-?[\d.]+), (-?[\d.]+)\)");
-            return (float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture));
+            return shown.Where(line => Regex.IsMatch(line, @"^Cap5Game4/" + prefab + @"\(Clone\)(#\d+)?  ")).Select(Session.Position).ToArray();
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Player;
 using Xunit;
 
@@ -35,6 +37,12 @@ namespace Program.Tests {
         /// <summary>The paths that show lists.</summary>
         internal string[] Show() {
             return Run("show").Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(line => line.Split("  ")[0]).ToArray();
+        }
+
+        /// <summary>The position that show prints on its line.</summary>
+        internal static (float x, float y) Position(string line) {
+            Match match = Regex.Match(line, @"\((-?[\d.]+), (-?[\d.]+)\)");
+            return (float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture));
         }
 
         public void Dispose() {
