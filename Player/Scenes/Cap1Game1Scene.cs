@@ -14,7 +14,6 @@ namespace Player {
         internal static MainGameScript Build() {
             GameObject root = Scene.Root("Cap1Game1");
             Cap1Game1Script game = root.AddComponent<Cap1Game1Script>();
-            game.toAsk = 4;
             game.lifeHUD = Scene.Lives(root.transform, 3);
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);

@@ -16,7 +16,6 @@ namespace Player {
             GameObject root = Scene.Root("Cap2Game1");
             Cap2Game1Script game = root.AddComponent<Cap2Game1Script>();
             Transform prefabs = Scene.Prefabs();
-            game.toAsk = 5;
             game.lifeHUD = Scene.Lives(root.transform, 3);
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);

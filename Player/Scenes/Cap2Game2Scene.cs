@@ -22,7 +22,6 @@ namespace Player {
         internal static MainGameScript Build() {
             GameObject root = Scene.Root("Cap2Game2");
             Cap2Game2Script game = root.AddComponent<Cap2Game2Script>();
-            game.toAskPerLevel = 4;
             game.lifeHUD = Scene.Lives(root.transform, 3);
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);

@@ -20,7 +20,6 @@ namespace Player {
             GameObject root = Scene.Root("Cap3Game4");
             Cap3Game4Script game = root.AddComponent<Cap3Game4Script>();
             Transform prefabs = Scene.Prefabs();
-            game.ture = 3;
             game.lifeHUD = Scene.Lives(root.transform, 3);
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);

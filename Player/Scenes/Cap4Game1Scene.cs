@@ -14,7 +14,6 @@ namespace Player {
         internal static MainGameScript Build() {
             GameObject root = Scene.Root("Cap4Game1");
             Cap4Game1Script game = root.AddComponent<Cap4Game1Script>();
-            game.ture = 5;
             game.lifeHUD = Scene.Lives(root.transform, 3);
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);
@@ -37,7 +36,7 @@ namespace Player {
                 game.puncteDeLovit[i] = Scene.Button("puncteDeLovit[" + i + "]", root.transform, -2f + 2f * (i % 3), i < 3 ? 1f : -1f, "punct_lovire", 0.6f, 0.6f);
             }
             game.ciocan = Scene.Add("ciocan", root.transform, 3.5f, -2f);
-            Scene.Sprite(game.ciocan, "ciocan", 0.8f, 1.6f).sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            Scene.Sprite(game.ciocan, "ciocan", 0.8f, 1.6f);
             GameObject castor = Scene.Add("castorAnimator", root.transform, 5.5f, 1f);
             Scene.Sprite(castor, "castor", 2f, 2.5f);
             game.castorAnimator = castor.AddComponent<Animator>();

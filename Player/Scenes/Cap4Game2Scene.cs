@@ -13,7 +13,6 @@ namespace Player {
         internal static MainGameScript Build() {
             GameObject root = Scene.Root("Cap4Game2");
             Cap4Game2Script game = root.AddComponent<Cap4Game2Script>();
-            game.ture = 6;
             game.lifeHUD = Scene.Lives(root.transform, 3);
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);

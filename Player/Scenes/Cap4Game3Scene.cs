@@ -11,7 +11,6 @@ namespace Player {
             GameObject root = Scene.Root("Cap4Game3");
             Transform prefabs = Scene.Prefabs();
             Cap4Game3Script game = root.AddComponent<Cap4Game3Script>();
-            game.ture = 8;
             game.lifeHUD = Scene.Lives(root.transform, 3);
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);

@@ -14,7 +14,6 @@ namespace Player {
             GameObject root = Scene.Root("Cap4Game4");
             Transform prefabs = Scene.Prefabs();
             Cap4Game4Script game = root.AddComponent<Cap4Game4Script>();
-            game.ture = 3;
             game.lifeHUD = Scene.Lives(root.transform, 3);
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);
@@ -22,7 +21,7 @@ namespace Player {
             game.goodEffectPrefab = Scene.Effect("goodEffectPrefab", prefabs, 0.5f);
             game.reloadButton = Scene.Button("reloadButton", root.transform, 7f, 4.5f, "reincarca", 1f, 1f);
             game.banda = Scene.Add("banda", root.transform, 0f, -3f);
-            Scene.Sprite(game.banda, "banda", 16f, 1.5f).sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            Scene.Sprite(game.banda, "banda", 16f, 1.5f);
             game.beltSurfaceShader = Shader.Find("suprafata benzii");
             game.outlineShader = Shader.Find("contur");
             game.rotiBanda = new Transform[2];

@@ -29,11 +29,11 @@ namespace EduUtils.Events {
 
         private void OnMouseDrag() => RaiseMove(MouseEventType.PRESSED);
 
-        private void OnMouseEnter() => RaiseMove(MouseEventType.ENTER);
+        private void OnMouseEnter() => Raise(MouseEventType.ENTER);
 
         private void OnMouseOver() => RaiseMove(MouseEventType.OVER);
 
-        private void OnMouseExit() => RaiseMove(MouseEventType.EXIT);
+        private void OnMouseExit() => Raise(MouseEventType.EXIT);
 
         /// <summary>The events of a moving or held pointer come only while they are captured.</summary>
         private void RaiseMove(MouseEventType type) {
@@ -76,7 +76,7 @@ namespace EduUtils.Events {
             }
         }
 
-        /// <summary>True: hovering (ENTER, OVER, EXIT) and holding (PRESSED) raise events.</summary>
+        /// <summary>True: the moving (OVER) and held (PRESSED) pointer raise events; ENTER and EXIT always do.</summary>
         public bool captureMouseMouveEvents;
     }
 
