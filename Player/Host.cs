@@ -118,7 +118,7 @@ namespace Player {
         }
 
         /// <summary>Each active object in the scene's hierarchy with its position, and its sprite, scale,
-        /// rotation and animator state where it has them.</summary>
+        /// rotation, live particles and animator state where it has them.</summary>
         private static void Show() {
             foreach ((string path, GameObject gameObject) in Listing()) {
                 StringBuilder line = new StringBuilder(path);
@@ -135,6 +135,10 @@ namespace Player {
                 int angle = (int)Math.Round(gameObject.transform.rotation.eulerAngles.z) % 360;
                 if (angle != 0) {
                     line.Append("  rotation " + angle);
+                }
+                ParticleSystem particles = gameObject.GetComponent<ParticleSystem>();
+                if (particles != null && particles.IsAlive()) {
+                    line.Append("  particles");
                 }
                 Animator animator = gameObject.GetComponent<Animator>();
                 if (animator != null && animator.runtimeAnimatorController != null) {

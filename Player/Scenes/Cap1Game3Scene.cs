@@ -6,7 +6,8 @@ using UnityEngine;
 namespace Player {
 
     /// <summary>Cap1Game3, which food each animal wants: a voice names an animal; the player taps it, then
-    /// the box (cutie) showing its food; three animals and four boxes, then four animals and five boxes.</summary>
+    /// the box (cutie) showing its food; three animals and four boxes, then four animals and five boxes.
+    /// Now and then snow (ninsoare) falls over the animals' background (fundal).</summary>
     internal static class Cap1Game3Scene {
 
         private static readonly string[] Animals = { "veverita", "vulpe", "caprioara", "arici", "iepure", "urs", "mistret" };
@@ -21,6 +22,9 @@ namespace Player {
             game.cardTurnFX = Scene.Clip("cardTurnFX", 0.3f);
             game.requestAudio = System.Array.ConvertAll(Animals, name => Scene.Clip(name, 2f));
             game.goodEffectPrefab = Scene.Effect("goodEffectPrefab", Scene.Prefabs(), 0.5f);
+            Scene.Set(game, "animalsBackground", Scene.Sprite(Scene.Add("animalsBackground", root.transform), "fundal", 17.8f, 10f));
+            game.snowParticleSystem = Scene.Add("snowParticleSystem", root.transform, 0f, 5f).AddComponent<ParticleSystem>();
+            game.snowParticleSystem.gameObject.AddComponent<ParticleSystemRenderer>();
             game.relistenButton = Scene.Button("relistenButton", root.transform, -7.5f, 2.5f, "asculta", 1.2f, 1.2f);
             game.levels = new[] { Scene.Add("levels[0]", root.transform), Scene.Add("levels[1]", root.transform) };
             Level(game, 1, 3, out game.level1Animals, out game.level1Boxes, out game.level1Foods, out game.level1BoxCadre);

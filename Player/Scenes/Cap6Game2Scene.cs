@@ -7,13 +7,13 @@ namespace Player {
     /// <summary>Cap6Game2, the faces that turn into stars: faces (emopjiPrefab copies, "Emoji in miscare")
     /// rise over the forest (padure); each shows its stage, sad (emoji_trist), smiling (emoji_zambitor) or
     /// happy (emoji_fericit). The player taps two faces of the same stage to merge them into the next; a
-    /// happy face becomes a falling star that fills the bar, a wrong pair drains it. One star fills it here.</summary>
+    /// happy face becomes a falling star that fills the bar, a wrong pair drains it; sparkles
+    /// (sclipiri) come and go over the forest.</summary>
     internal static class Cap6Game2Scene {
 
         internal static MainGameScript Build() {
             GameObject root = Scene.Root("Cap6Game2");
             Cap6Game2Script game = root.AddComponent<Cap6Game2Script>();
-            game.starsToFinish = 1;
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);
             game.fallingStarFX = Scene.Clip("fallingStarFX", 1f);
@@ -25,6 +25,7 @@ namespace Player {
             game.scenePreviews = new GameObject[0];
             Transform prefabs = Scene.Prefabs();
             game.goodEffectPrefab = Scene.Effect("goodEffectPrefab", prefabs, 0.5f);
+            game.sparkleEffectPrefab = Scene.Add("sparkleEffectPrefab", prefabs).AddComponent<ParticleSystem>();
             game.steaAparePrefab = Scene.Add("steaAparePrefab", prefabs);
             Scene.Sprite(game.steaAparePrefab, "stea", 1f, 1f);
             game.steaCazatoarePrefab = Scene.Add("steaCazatoarePrefab", prefabs);

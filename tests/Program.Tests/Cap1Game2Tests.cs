@@ -42,8 +42,7 @@ namespace Program.Tests {
         /// <summary>The boxes and counts of the last request, "cerinta: Pune în coș 3 conuri și o frunză.":
         /// each box is the one whose item begins the way the word asked for does.</summary>
         private static (string box, int count)[] Request(Session game) {
-            string request = Regex.Matches(game.Output, "cerinta: (.*)").Last().Groups[1].Value;
-            return Regex.Matches(request, @"\b(un|o|\d) (.+?)(?= și |\.$)").Select(part => (
+            return Regex.Matches(game.Request, @"\b(un|o|\d) (.+?)(?= și |\.$)").Select(part => (
                 Boxes(game).Single(box => part.Groups[2].Value.Contains(box.item[..3])).path,
                 int.TryParse(part.Groups[1].Value, out int count) ? count : 1)).ToArray();
         }

@@ -37,8 +37,7 @@ namespace Program.Tests {
 
         /// <summary>The last request, "cerinta: Veverița vrea alune.", in lower case without diacritics.</summary>
         private static string Request(Session game) {
-            string request = Regex.Matches(game.Output, "cerinta: (.*)").Last().Groups[1].Value;
-            return new string(request.ToLowerInvariant().Normalize(NormalizationForm.FormD).Where(c => c < 128).ToArray());
+            return new string(game.Request.ToLowerInvariant().Normalize(NormalizationForm.FormD).Where(c => c < 128).ToArray());
         }
 
         /// <summary>The first animal, or box by its food, of the level shown whose name fits.</summary>

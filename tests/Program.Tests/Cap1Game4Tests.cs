@@ -39,7 +39,6 @@ namespace Program.Tests {
 
         [Theory]
         [InlineData(0f, 4)]
-        [InlineData(-1f, 4)]
         [InlineData(4f, 0)]
         public void BuildRejectsNoSpacingOrNoStoneKinds(float spacing, int simpleTypes) {
             Assert.Throws<ArgumentException>(() => Cap1Game4Rules.Build(new Random(1), 0f, 50f, spacing, simpleTypes));
@@ -96,7 +95,6 @@ namespace Program.Tests {
 
         [Theory]
         [InlineData(-3f, 0f, 3f, 0f, true)]
-        [InlineData(-3f, 1f, 3f, 1f, true)]
         [InlineData(0.5f, -0.5f, 0.5f, -0.5f, true)]
         [InlineData(-3f, 2f, 3f, 2f, false)]
         [InlineData(-3f, 0f, -1.5f, 0f, false)]

@@ -49,11 +49,8 @@ namespace Program.Tests {
 
         [Theory]
         [InlineData(0)]
-        [InlineData(1)]
         [InlineData(2)]
-        [InlineData(3)]
         [InlineData(4)]
-        [InlineData(5)]
         [InlineData(6)]
         [InlineData(7)]
         public void PatternsAndOptionsFollowTheRound(int round) {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -49,9 +48,9 @@ namespace Program.Tests {
             List<string> signs = new List<string>();
             string sign = null;
             float camera = 0f;
-            foreach (Match line in Regex.Matches(game.Run("show"), @"^(\S+)  \((-?[\d.]+),", RegexOptions.Multiline)) {
+            foreach (Match line in Regex.Matches(game.Run("show"), @"^(\S+)  .*", RegexOptions.Multiline)) {
                 string path = line.Groups[1].Value;
-                float x = float.Parse(line.Groups[2].Value, CultureInfo.InvariantCulture);
+                float x = Session.Position(line.Value).x;
                 if (path == "Cap3Game2/sceneCamera") {
                     camera = x;
                 } else if (Regex.IsMatch(path, @"^Cap3Game2/semneDeAnimale\[\d+\](\(Clone\))?(#\d)?$")) {

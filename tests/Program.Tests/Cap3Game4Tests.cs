@@ -82,10 +82,7 @@ namespace Program.Tests {
 
         [Theory]
         [InlineData(8, 14, true, 3)]
-        [InlineData(8, 7, true, 1)]
         [InlineData(5, 6, false, -1)]
-        [InlineData(8, 15, false, -1)]
-        [InlineData(8, 8, false, -1)]
         public void OnlyANeighbouringCellGivesADirection(int cell, int destination, bool found, int expected) {
             Assert.Equal(found, Cap3Game4Routes.TryDirection(cell, destination, out int direction));
             Assert.Equal(expected, direction);

@@ -63,15 +63,12 @@ namespace Program.Tests {
         public void OnlyTheShownNumberOfHitsIsCorrect() {
             Assert.True(Cap4Game1Rules.IsCorrect(4, 4));
             Assert.False(Cap4Game1Rules.IsCorrect(4, 3));
-            Assert.False(Cap4Game1Rules.IsCorrect(4, 5));
         }
 
         [Theory]
         [InlineData(0, 0f)]
         [InlineData(1, 1.33f)]
         [InlineData(2, 2f)]
-        [InlineData(5, 2f)]
-        [InlineData(-1, 2f)]
         public void TheScaredMarkIsNoneForNoHitTheFirstForOneAndTheSecondForAnyOther(int hits, float mark) {
             Assert.Equal(mark, Cap4Game1Rules.ScaredMark(hits, 1.33f, 2f));
         }

@@ -20,7 +20,7 @@ namespace Program.Tests {
         [Fact]
         public void RelistenRepeatsTheVoiceAndTappingTheOtherArrowFirstUntilTheHeartsAreGoneLoses() {
             using Session game = new Session("Cap4Game3");
-            string said = game.Output.Split("cerinta: ").Last().Split('\n')[0];
+            string said = game.Request;
             Assert.Contains("cerinta: " + said, game.Run("click Cap4Game3/reListenButton"));
             game.Run("wait 1");
             while (!game.Over) {
@@ -37,7 +37,7 @@ namespace Program.Tests {
 
         /// <summary>The arrow the last "cerinta: …" line names (stânga is buttons[0]), or the other one.</summary>
         private static string Arrow(Session game, bool named) {
-            bool left = game.Output.Split("cerinta: ").Last().StartsWith("stânga");
+            bool left = game.Request.StartsWith("stânga");
             return "Cap4Game3/buttons[" + (left == named ? 0 : 1) + "]";
         }
 

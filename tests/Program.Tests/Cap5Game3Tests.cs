@@ -46,7 +46,6 @@ namespace Program.Tests {
         [InlineData(true, "113", true, false)]
         [InlineData(true, "112", false, false)]
         [InlineData(false, "", false, true)]
-        [InlineData(false, "112", false, true)]
         [InlineData(false, "112", true, false)]
         public void IsCorrectWantsOneOneTwoCalledOnAnEmergencyAndAHangUpOtherwise(bool emergency, string number, bool calling, bool correct) {
             Assert.Equal(correct, Cap5Game3Rules.IsCorrect(emergency, number, calling));

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -81,10 +80,10 @@ namespace Program.Tests {
 
         /// <summary>The animals in the row with where each stands.</summary>
         private static (string path, float x, float y)[] Row(Session game) {
-            return Regex.Matches(game.Run("show"), @"^(Cap6Game1/Poziție animal/animale\[\d\])  \((\S+), (\S+)\)", RegexOptions.Multiline)
-                .Select(match => (match.Groups[1].Value, Number(match.Groups[2].Value), Number(match.Groups[3].Value))).ToArray();
+            return Regex.Matches(game.Run("show"), @"^(Cap6Game1/Poziție animal/animale\[\d\])  .*", RegexOptions.Multiline).Select(match => {
+                (float x, float y) = Session.Position(match.Value);
+                return (match.Groups[1].Value, x, y);
+            }).ToArray();
         }
-
-        private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
     }
 }

@@ -27,6 +27,9 @@ namespace Program.Tests {
 
         internal string Output => output.ToString();
 
+        /// <summary>What the last "cerinta: …" line, a voice's request, asks.</summary>
+        internal string Request => Regex.Matches(Output, "cerinta: (.*)").Last().Groups[1].Value;
+
         /// <summary>Runs the command and returns what it wrote.</summary>
         internal string Run(string command) {
             int start = output.GetStringBuilder().Length;
