@@ -13,8 +13,6 @@ namespace Player {
             GameObject root = Scene.Root("Cap5Game4");
             Transform prefabs = Scene.Prefabs();
             Cap5Game4Script game = root.AddComponent<Cap5Game4Script>();
-            // Ten stars fill the bar (it starts at one), a run of about ten seconds that passes a bundle row.
-            game.starsToFinish = 10;
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.badFX = Scene.Clip("badFX", 0.5f);
             game.goodThreeStarsFX = Scene.Clip("goodThreeStarsFX", 1f);
