@@ -42,10 +42,6 @@ namespace EduUtils.Interface {
         public void Stop() {
             playing = false;
         }
-
-        public void Pause(bool pause) {
-            playing = !pause;
-        }
     }
 
     /// <summary>A grid of cell objects, row by row; row 0 is the top.</summary>

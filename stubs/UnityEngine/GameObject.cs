@@ -156,7 +156,7 @@ namespace UnityEngine {
         }
     }
 
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component {
 
@@ -225,14 +225,9 @@ namespace UnityEngine {
             this.rotation = rotation;
         }
 
-        /// <summary>Turns by those angles, around the local axes (Self) or the world's.</summary>
+        /// <summary>Turns by those angles, around the local axes.</summary>
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) {
-            Quaternion turn = Quaternion.Euler(xAngle, yAngle, zAngle);
-            if (relativeTo == Space.Self) {
-                localRotation = localRotation * turn;
-            } else {
-                rotation = turn * rotation;
-            }
+            localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
 
         public void SetParent(Transform newParent, bool worldPositionStays) {

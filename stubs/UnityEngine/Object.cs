@@ -33,8 +33,6 @@ namespace UnityEngine {
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name;
-
         /// <summary>Destroys at the end of the frame, as the engine does, or after that delay.</summary>
         public static void Destroy(Object obj, float t = 0f) {
             if (obj is not null) {

@@ -4,30 +4,35 @@ namespace UnityEngine {
 
     public abstract class Collider2D : Behaviour {
 
-        public abstract Bounds bounds { get; }
-    }
-
-    public class BoxCollider2D : Collider2D {
-
         public Vector2 offset { get; set; }
-        public Vector2 size { get; set; } = new Vector2(1f, 1f);
 
-        /// <summary>The world box around the transformed rectangle.</summary>
-        public override Bounds bounds => transform.WorldBounds(new Bounds(offset, size));
+        public abstract Bounds bounds { get; }
 
         /// <summary>Fits the sprite of the object, as the engine does when the collider is added.</summary>
         internal override void OnAdded() {
             Sprite sprite = GetComponent<SpriteRenderer>()?.sprite;
             if (sprite != null) {
                 offset = sprite.bounds.center;
-                size = sprite.bounds.size;
+                Fit(sprite.bounds.extents);
             }
         }
+
+        /// <summary>Takes the size of a sprite of those half sizes.</summary>
+        private protected abstract void Fit(Vector3 extents);
+    }
+
+    public class BoxCollider2D : Collider2D {
+
+        public Vector2 size { get; set; } = new Vector2(1f, 1f);
+
+        /// <summary>The world box around the transformed rectangle.</summary>
+        public override Bounds bounds => transform.WorldBounds(new Bounds(offset, size));
+
+        private protected override void Fit(Vector3 extents) => size = 2f * extents;
     }
 
     public class CircleCollider2D : Collider2D {
 
-        public Vector2 offset { get; set; }
         public float radius { get; set; } = 0.5f;
 
         /// <summary>The world box around the circle, scaled by the larger of the x and y scales.</summary>
@@ -39,14 +44,7 @@ namespace UnityEngine {
             }
         }
 
-        /// <summary>Fits the sprite of the object, as the engine does when the collider is added.</summary>
-        internal override void OnAdded() {
-            Sprite sprite = GetComponent<SpriteRenderer>()?.sprite;
-            if (sprite != null) {
-                offset = sprite.bounds.center;
-                radius = System.Math.Max(sprite.bounds.extents.x, sprite.bounds.extents.y);
-            }
-        }
+        private protected override void Fit(Vector3 extents) => radius = System.Math.Max(extents.x, extents.y);
     }
 
     public enum RigidbodyType2D { Dynamic }

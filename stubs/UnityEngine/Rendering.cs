@@ -189,8 +189,11 @@ namespace UnityEngine {
             set { sortingLayerID = SortingLayer.NameToID(value); }
         }
 
-        /// <summary>World bounds; a renderer without a shape of its own has none beyond its position.</summary>
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        /// <summary>World bounds: those of the sprite that gives it its shape; without one, none beyond its position.</summary>
+        public virtual Bounds bounds => Shape == null ? new Bounds(transform.position, Vector3.zero) : transform.WorldBounds(Shape.bounds);
+
+        /// <summary>The sprite that gives the renderer its shape, where it has one.</summary>
+        private protected virtual Sprite Shape => null;
     }
 
     public class SpriteRenderer : Renderer {
@@ -201,7 +204,7 @@ namespace UnityEngine {
         public bool flipY { get; set; }
         public SpriteMaskInteraction maskInteraction { get; set; }
 
-        public override Bounds bounds => sprite == null ? base.bounds : transform.WorldBounds(sprite.bounds);
+        private protected override Sprite Shape => sprite;
     }
 
     public class SpriteMask : Renderer {
@@ -214,7 +217,7 @@ namespace UnityEngine {
         public int backSortingLayerID { get; set; }
         public int backSortingOrder { get; set; }
 
-        public override Bounds bounds => sprite == null ? base.bounds : transform.WorldBounds(sprite.bounds);
+        private protected override Sprite Shape => sprite;
     }
 
     public class MeshRenderer : Renderer {
