@@ -16,8 +16,6 @@ namespace Player {
             GameObject root = Scene.Root("Cap6Game4");
             Transform prefabs = Scene.Prefabs();
             Cap6Game4Script game = root.AddComponent<Cap6Game4Script>();
-            // One drop fills the jar, so a run ends when the first honey reaches the bottom row.
-            game.honeyDropsToFill = 1;
             game.goodFX = Scene.Clip("goodFX", 0.5f);
             game.popFX = Scene.Clip("popFX", 0.3f);
             game.badFX = Scene.Clip("badFX", 0.5f);

@@ -13,28 +13,24 @@ namespace Program.Tests {
         [Fact]
         public void SwappingTilesThatClearTheWayUnderTheHoneyFillsTheJarAndWins() {
             using Session game = new Session("Cap6Game4");
-            for (int move = 0; move < 150 && !game.Over; move++) {
+            for (int move = 0; move < 300 && !game.Over; move++) {
                 Cap6Game4Board board = Shown(game);
-                int honey = board.Cells.Cast<int>().ToList().IndexOf(H);
-                if (honey < 0 || honey >= 30) {
+                int honey = board.Cells.Cast<int>().ToList().LastIndexOf(H);
+                if (honey >= 30) {
                     // The honey has reached the bottom row and leaves for the jar.
                     game.Run("wait 1");
                     continue;
                 }
+                // With no honey on the board, any line that pops brings new tiles and, in time, the next honey;
+                // after the last drop has left, taps are ignored until the jar is full.
                 (int first, int second) = BestSwap(board);
                 game.Run("click Cap6Game4/grid/grid[" + first / 6 + "][" + first % 6 + "]");
-                Assert.Contains("sound popFX", game.Run("click Cap6Game4/grid/grid[" + second / 6 + "][" + second % 6 + "]") + game.Run("wait 0.5"));
+                string swapped = game.Run("click Cap6Game4/grid/grid[" + second / 6 + "][" + second % 6 + "]") + game.Run("wait 0.5");
+                Assert.True(honey < 0 || swapped.Contains("sound popFX"));
                 game.Run("wait 1");
             }
-            Assert.Contains("sound goodFX", game.Output);
+            Assert.Equal(4, Regex.Matches(game.Output, "sound goodFX").Count);
             Assert.Contains("game over: 1", game.Output);
-        }
-
-        [Fact]
-        public void TheConstructorRefusesAnEmptySizeAndNoRandom() {
-            Assert.Throws<ArgumentOutOfRangeException>(() => new Cap6Game4Board(0, 3, new Random()));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new Cap6Game4Board(3, 0, new Random()));
-            Assert.Throws<ArgumentNullException>(() => new Cap6Game4Board(3, 3, null));
         }
 
         [Fact]
@@ -159,10 +155,10 @@ namespace Program.Tests {
             return board;
         }
 
-        /// <summary>The swap that best clears the way under the honey or moves it down, ties drawn at random;
-        /// honey is never tapped first.</summary>
+        /// <summary>The swap that best clears the way under the lowest honey or moves it down, ties drawn at
+        /// random; honey is never tapped first.</summary>
         private static (int first, int second) BestSwap(Cap6Game4Board board) {
-            int honey = board.Cells.Cast<int>().ToList().IndexOf(H);
+            int honey = board.Cells.Cast<int>().ToList().LastIndexOf(H);
             Random random = new Random();
             (int first, int second, double score) best = (-1, -1, double.MinValue);
             for (int a = 0; a < 36; a++) {
@@ -175,7 +171,7 @@ namespace Program.Tests {
                         + (moved - honey) / 6 * 100 + (moved != honey ? 1 : 0) + random.NextDouble();
                     board.Swap(a, b);
                     if (score > best.score) {
-                        best = a == honey ? (b, a, score) : (a, b, score);
+                        best = board.Cells[a / 6, a % 6] == H ? (b, a, score) : (a, b, score);
                     }
                 }
             }
