@@ -11,10 +11,11 @@ namespace Program.Tests {
         public void RunningInTheGapBetweenTwoLanesReachesTheEndOfTheForest() {
             using Session game = new Session("Cap1Game4");
             float[] lanes = Obstacles(game.Run("show")).Select(o => o.x).Distinct().OrderBy(x => x).ToArray();
-            // Obstacles are at most 64% of a lane wide, so Perla fits between two lanes; where only the
-            // two outer lanes hold obstacles, the middle lane between them is free.
+            // Obstacles are at most 64% of a lane wide, so Perla fits between the first two lanes that hold
+            // any, on either side of her; where only the two outer lanes do, that is the free middle lane.
             Assert.InRange(lanes.Length, 2, 3);
-            game.Run(FormattableString.Invariant($"hold left {(Perla(game.Run("show")) - (lanes[0] + lanes[1]) / 2f) / 6f}"));
+            float gap = (lanes[0] + lanes[1]) / 2f - Perla(game.Run("show"));
+            game.Run(FormattableString.Invariant($"hold {(gap < 0f ? "left" : "right")} {Math.Abs(gap) / 6f}"));
             game.Run("wait 120");
             Assert.EndsWith("sound goodFX\ngame over: 1\n", game.Output);
             Assert.DoesNotContain("lives", game.Output);
