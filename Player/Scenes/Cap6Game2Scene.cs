@@ -7,8 +7,7 @@ namespace Player {
     /// <summary>Cap6Game2, the faces that turn into stars: faces (emopjiPrefab copies, "Emoji in miscare")
     /// rise over the forest (padure); each shows its stage, sad (emoji_trist), smiling (emoji_zambitor) or
     /// happy (emoji_fericit). The player taps two faces of the same stage to merge them into the next; a
-    /// happy face becomes a falling star that fills the bar, a wrong pair drains it; sparkles
-    /// (sclipiri) come and go over the forest.</summary>
+    /// happy face becomes a falling star that fills the bar, a wrong pair drains it; sparkles come and go.</summary>
     internal static class Cap6Game2Scene {
 
         internal static MainGameScript Build() {
