@@ -13,6 +13,8 @@ namespace Program.Tests {
         [Fact]
         public void TappingTheAskedFlakeEachRoundWins() {
             using Session game = new Session("Cap5Game2");
+            // Perla starts inside the camera's view (half width 5 * 16 / 9).
+            Assert.InRange(Session.Position(game.Run("show").Split('\n').First(line => line.StartsWith("Cap5Game2/perlaAnimator "))).x, -8.8f, 8.8f);
             for (int round = 0; round < 6; round++) {
                 game.Run("wait 0.3");
                 Assert.Contains("sound goodFX", game.Run("click " + FlakesBySize(game)[Asked(game)]));
