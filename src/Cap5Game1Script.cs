@@ -209,28 +209,28 @@ public class Cap5Game1Script : MainGameScript
             goodFXClip.Play();
         Cap5Game1Rules.Round round = rounds[roundIndex];
         SpriteRenderer targetColor = optionSprites[index, round.Kind, round.Colors[index]];
-        SpriteRenderer definition = perlaEquipment[round.Slot].colors[round.Colors[index]];
-        SpriteRenderer definitionSign =
+        SpriteRenderer slotColor = perlaEquipment[round.Slot].colors[round.Colors[index]];
+        SpriteRenderer targetSign =
             signChoices[index, round.Kind, 0].CurrentChild.GetComponent<SpriteRenderer>();
         flyingItem = new GameObject("Obiect protectie in zbor");
         flyingItem.transform.SetParent(transform, false);
         Vector3 start = SpriteCenter(targetColor);
         flyingItem.transform.position = start;
         CopyFlyingSprite(targetColor, 20);
-        CopyFlyingSprite(definitionSign, 21);
+        CopyFlyingSprite(targetSign, 21);
         // Scales the flying copy so it arrives at the size of Perla's slot sprite, dividing by the
         // box sprite's world size.
         Vector3 destinationScale = new Vector3(
-            Mathf.Abs(definition.transform.lossyScale.x * definition.sprite.bounds.size.x /
+            Mathf.Abs(slotColor.transform.lossyScale.x * slotColor.sprite.bounds.size.x /
                       targetColor.bounds.size.x),
-            Mathf.Abs(definition.transform.lossyScale.y * definition.sprite.bounds.size.y /
+            Mathf.Abs(slotColor.transform.lossyScale.y * slotColor.sprite.bounds.size.y /
                       targetColor.bounds.size.y),
             1f);
         // Hides the box item so the flying copy seems to leave the box.
         elements[index].gameObject.SetActive(false);
         Tween flight = DOVirtual.Float(0f, 1f, 0.7f, delegate(float progress)
         {
-            flyingItem.transform.position = Vector3.Lerp(start, SpriteCenter(definition),
+            flyingItem.transform.position = Vector3.Lerp(start, SpriteCenter(slotColor),
                                                         progress) +
                 Vector3.up * (Mathf.Sin(progress * Mathf.PI) * 0.8f);
             flyingItem.transform.localScale = Vector3.Lerp(Vector3.one, destinationScale, progress);
@@ -243,7 +243,7 @@ public class Cap5Game1Script : MainGameScript
         ApplyEquipment();
         Destroy(flyingItem);
         flyingItem = null;
-        SpawnStars(SpriteCenter(definition));
+        SpawnStars(SpriteCenter(slotColor));
         string happy = UnityEngine.Random.value < 0.5f ? "happy" : "happy2";
         PlayPerla(happy);
         yield return new WaitForSeconds(ClipLength(happy));
