@@ -403,19 +403,19 @@ public class Cap5Game2Script : MainGameScript
     /// </summary>
     void CacheIceSorting()
     {
-        SpriteRenderer highest = null;
+        SpriteRenderer lowest = null;
         foreach (SpriteRenderer renderer in perlaAnimator.GetComponentsInChildren<SpriteRenderer>(true))
         {
             if (renderer.sprite == null) continue;
-            if (highest == null
-                || SortingLayer.GetLayerValueFromID(renderer.sortingLayerID) < SortingLayer.GetLayerValueFromID(highest.sortingLayerID)
-                || (renderer.sortingLayerID == highest.sortingLayerID && renderer.sortingOrder < highest.sortingOrder))
-                highest = renderer;
+            if (lowest == null
+                || SortingLayer.GetLayerValueFromID(renderer.sortingLayerID) < SortingLayer.GetLayerValueFromID(lowest.sortingLayerID)
+                || (renderer.sortingLayerID == lowest.sortingLayerID && renderer.sortingOrder < lowest.sortingOrder))
+                lowest = renderer;
         }
         // With no sprite in the character, the rope's sorting is used instead, still one order
         // lower.
-        iceSortingLayerID = highest != null ? highest.sortingLayerID : ropeSprite.sortingLayerID;
-        iceSortingOrder = (highest != null ? highest.sortingOrder : ropeSprite.sortingOrder) - 1;
+        iceSortingLayerID = lowest != null ? lowest.sortingLayerID : ropeSprite.sortingLayerID;
+        iceSortingOrder = (lowest != null ? lowest.sortingOrder : ropeSprite.sortingOrder) - 1;
     }
 
     void CreateIceCracks()
