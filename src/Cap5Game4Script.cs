@@ -152,17 +152,17 @@ public class Cap5Game4Script : MainGameScript
         viewRight = tr.x;
         viewBottom = bl.y;
         viewTop = tr.y;
-        float[] xax = new float[4], xay = new float[4], xad = new float[4];
+        float[] separatorX = new float[4], separatorY = new float[4], separatorSlopes = new float[4];
         for (int i = 0; i < 4; i++)
         {
             Transform ti = backgroundLines[i].transform;
-            xax[i] = ti.position.x;
-            xay[i] = ti.position.y;
+            separatorX[i] = ti.position.x;
+            separatorY[i] = ti.position.y;
             Vector3 d = ti.TransformVector(separatorDirections[i]);
             // This is the horizontal drift per unit of downward travel for each separator,
             // measured in world space. ValidateSetup requires every separator direction to have y
             // below -0.001, so the division is safe only while a transform does not flip the sign.
-            xad[i] = d.x / -d.y;
+            separatorSlopes[i] = d.x / -d.y;
         }
         float playerY = PlayerCenter().y;
         Bounds roadBounds = background.GetComponent<SpriteRenderer>().bounds;
@@ -173,13 +173,13 @@ public class Cap5Game4Script : MainGameScript
         sceneryRoadRight = right;
         sceneryRoadBottom = bottom;
         lanes = Cap5Game4Rules.LaneCentersAtHeight(
-            xax, xay, xad, playerY,
+            separatorX, separatorY, separatorSlopes, playerY,
             left, right, bottom);
         // The lane centres are sampled one unit lower as well. The difference from the current
         // centres is the slope of each lane, and every lane direction below has a y of exactly -1
         // to match.
         float[] nextLanes = Cap5Game4Rules.LaneCentersAtHeight(
-            xax, xay, xad, playerY - 1f,
+            separatorX, separatorY, separatorSlopes, playerY - 1f,
             left, right, bottom);
         laneDirections = new Vector3[5];
         for (int i = 0; i < 5; i++)
