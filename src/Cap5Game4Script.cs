@@ -529,8 +529,7 @@ public class Cap5Game4Script : MainGameScript
         lane = next;
         turnDirection = direction;
         turnTrackEmitted = false;
-        float current = playerPosition.x;
-        laneTween = DOVirtual.Float(current, lanes[lane], laneChangeDuration,
+        laneTween = DOVirtual.Float(playerPosition.x, lanes[lane], laneChangeDuration,
                 x => playerPosition.x = x)
                 .SetEase(Ease.InOutSine).SetTarget(this)
                 .OnComplete(() => turnDirection = 0);
