@@ -409,17 +409,17 @@ public class Cap6Game2Script : MainGameScript
         glow.sortingLayerID = padure.sortingLayerID;
         glow.sortingOrder = padure.sortingOrder + 1;
         glow.transform.localScale = Vector3.one * 4;
-        var particle = star.AddComponent<TrailRenderer>();
-        particle.sharedMaterial = trailMaterial;
-        particle.sortingLayerID = renderer.sortingLayerID;
-        particle.sortingOrder = renderer.sortingOrder - 1;
-        particle.time = .5f;
-        particle.minVertexDistance = .04f;
-        particle.startWidth = .34f;
-        particle.endWidth = 0;
-        particle.numCapVertices = particle.numCornerVertices = 4;
-        particle.startColor = new Color(1f, .95f, .5f, .8f);
-        particle.endColor = new Color(1f, .8f, .12f, 0);
+        var trail = star.AddComponent<TrailRenderer>();
+        trail.sharedMaterial = trailMaterial;
+        trail.sortingLayerID = renderer.sortingLayerID;
+        trail.sortingOrder = renderer.sortingOrder - 1;
+        trail.time = .5f;
+        trail.minVertexDistance = .04f;
+        trail.startWidth = .34f;
+        trail.endWidth = 0;
+        trail.numCapVertices = trail.numCornerVertices = 4;
+        trail.startColor = new Color(1f, .95f, .5f, .8f);
+        trail.endColor = new Color(1f, .8f, .12f, 0);
         // The landing x is kept 1 unit inside the screen edges and 0.7 units inside padure's
         // edges.
         float minX = Mathf.Max(left + 1, padure.bounds.min.x + .7f), maxX = Mathf.Min(right - 1, padure.bounds.max.x - .7f);
@@ -443,7 +443,7 @@ public class Cap6Game2Script : MainGameScript
         // The loop can end a little before t reaches 1, so the star is snapped to the end
         // position.
         star.transform.position = end;
-        particle.emitting = false;
+        trail.emitting = false;
         renderer.enabled = false;
         if (ending)
         {
