@@ -365,16 +365,16 @@ public class Cap6Game4Script : MainGameScript
         Bounds jar = jarInteriorRenderer.bounds;
         // The path runs below the board: it takes the lower of the template drop's Y and 1.6 units
         // under the bottom row.
-        float aboveBoard = Mathf.Min(honeyUnderY, positions[(board.Rows - 1) * board.Columns].y - 1.6f);
+        float belowBoard = Mathf.Min(honeyUnderY, positions[(board.Rows - 1) * board.Columns].y - 1.6f);
         float openingX = positions[0].x - cellSprite.bounds.size.x * 0.5f - 0.9f;
         // The corner radius is at most 0.75 and at most 40% of the horizontal gap to the opening,
         // so drops that start near the left edge still get a curve that fits.
         float curveRadius = Mathf.Min(0.75f, (start.x - openingX) * 0.4f);
-        Vector3 curveTop = new Vector3(start.x - curveRadius, aboveBoard, start.z), curveBottom = new Vector3(openingX + curveRadius, aboveBoard, start.z), openingBend = new Vector3(openingX, aboveBoard + curveRadius, start.z);
+        Vector3 curveTop = new Vector3(start.x - curveRadius, belowBoard, start.z), curveBottom = new Vector3(openingX + curveRadius, belowBoard, start.z), openingBend = new Vector3(openingX, belowBoard + curveRadius, start.z);
         Vector3 opening = new Vector3(openingX, jar.max.y + 0.65f, start.z), aboveJar = new Vector3(surfaceHome.x, opening.y, surfaceHome.z);
         float risePull = Mathf.Max(1.2f, Mathf.Abs(opening.x - aboveJar.x) * 0.75f);
         List<Vector3> path = new List<Vector3>();
-        AppendHoneyCurve(path, start, start + Vector3.down * (start.y - aboveBoard) * 0.7f, curveTop + Vector3.right * curveRadius * 0.6f, curveTop);
+        AppendHoneyCurve(path, start, start + Vector3.down * (start.y - belowBoard) * 0.7f, curveTop + Vector3.right * curveRadius * 0.6f, curveTop);
         path.Add(curveBottom);
         // 0.552285 is the usual cubic Bezier handle factor for drawing a quarter circle, so this
         // bend is close to round.
