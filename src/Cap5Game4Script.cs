@@ -719,11 +719,11 @@ public class Cap5Game4Script : MainGameScript
     private void Collect(TrackItem item)
     {
         int points = item.Bundle ? 3 : 1;
-        // Pickup reports whether the points crossed a threshold, which triggers the combo. The bar
+        // Pickup reports whether this was a three-star bundle, which triggers the combo. The bar
         // itself advances only in FlyToProgress once the star arrives.
-        bool crossedThreshold = score.Pickup(points);
+        bool threeStars = score.Pickup(points);
         if (!item.Bundle && goodFXClip != null) goodFXClip.Play();
-        if (crossedThreshold)
+        if (threeStars)
         {
             if (goodThreeStarsFXClip != null) goodThreeStarsFXClip.Play();
             if (comboRoutine != null) StopCoroutine(comboRoutine);
