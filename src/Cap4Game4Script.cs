@@ -330,18 +330,17 @@ public class Cap4Game4Script : MainGameScript
         suportSchema.gameObject.SetActive(true);
 
         Bounds beltBounds = beltSprite.bounds;
-        float halfPieceWidth = 0f;
-        // Despite its name, this holds the widest full piece width at belt scale; the loop extent
-        // below halves it.
+        float widestPieceWidth = 0f;
+        // This holds the widest full piece width at belt scale; the loop extent below halves it.
         foreach (ShelfPiece piece in shelfPieces[roundIndex])
-            halfPieceWidth = Mathf.Max(halfPieceWidth, piece.Sprite.sprite.bounds.size.x * beltPieceScale);
+            widestPieceWidth = Mathf.Max(widestPieceWidth, piece.Sprite.sprite.bounds.size.x * beltPieceScale);
         // The loop is wider than the belt sprite by half a piece plus 0.5, so pieces wrap
         // off-screen. With many pieces it grows so at most four pieces, each with 0.5 of gap, fit
-        // side by side. Example: a half-width of 1 and six pieces give 4 * 1.5 * 0.5 = 3 as the
+        // side by side. Example: a widest width of 1 and six pieces give 4 * 1.5 * 0.5 = 3 as the
         // lower bound.
         float loopExtent = Mathf.Max(
-            beltBounds.extents.x + halfPieceWidth * 0.5f + 0.5f,
-            Mathf.Min(4, shelfPieces[roundIndex].Length) * (halfPieceWidth + 0.5f) * 0.5f);
+            beltBounds.extents.x + widestPieceWidth * 0.5f + 0.5f,
+            Mathf.Min(4, shelfPieces[roundIndex].Length) * (widestPieceWidth + 0.5f) * 0.5f);
         loopLeft = beltBounds.center.x - loopExtent;
         loopRight = beltBounds.center.x + loopExtent;
         beltTop = Mathf.Lerp(beltBounds.min.y, beltBounds.max.y, beltSurfaceHeight);
