@@ -89,7 +89,7 @@ public class Cap4Game1Script : MainGameScript
             // hammer always covers both.
             pointSprites[i].sortingLayerID = hammer.sortingLayerID; pointSprites[i].sortingOrder = hammer.sortingOrder - 2;
             hitMarks[i] = CreateHitMark(puncteDeLovit[i].transform, hammer.sortingLayerID, hammer.sortingOrder - 1);
-            var game = puncteDeLovit[i].GetOrAddComponent<MouseEventSystem>(); game.hasDoubleClick = false; game.MouseEvent += PunctDeLovitClicked; pointEvents.Add(game);
+            var events = puncteDeLovit[i].GetOrAddComponent<MouseEventSystem>(); events.hasDoubleClick = false; events.MouseEvent += PunctDeLovitClicked; pointEvents.Add(events);
         }
         CreateBarkInput();
         okEvents = okButton.GetOrAddComponent<MouseEventSystem>(); resetEvents = relistenButton.GetOrAddComponent<MouseEventSystem>();
