@@ -184,9 +184,9 @@ public class Cap4Game2Script : MainGameScript
         Play(badFXClip);
         int lives = lifeHUD.decreaseLifes();
         string reaction = Random.value < 0.5f ? "bad" : "bad2";
-        float speed = Mathf.Min(ClipLength(reaction), 1.2f);
-        PlaySquirrel(reaction, ClipLength(reaction) / speed);
-        yield return new WaitForSeconds(speed);
+        float duration = Mathf.Min(ClipLength(reaction), 1.2f);
+        PlaySquirrel(reaction, ClipLength(reaction) / duration);
+        yield return new WaitForSeconds(duration);
         if (lives <= 0)
         {
             die(0);
