@@ -178,7 +178,7 @@ public class Cap3Game2Script : MainGameScript
             signEvents[i] = signs[i].gameObject.GetOrAddComponent<SequenceMouseEvent>(); signEvents[i].hasDoubleClick = false; signEvents[i].MouseEvent += SemnDeAnimaleClicked;
             // A larger collider makes the small track sprites easier for children to click.
             tracks[i].gameObject.GetOrAddComponent<CircleCollider2D>().radius = 0.7f;
-            trackEvents[i] = tracks[i].gameObject.GetOrAddComponent<SequenceMouseEvent>(); trackEvents[i].hasDoubleClick = false; trackEvents[i].MouseEvent += UrmaRauClicked;
+            trackEvents[i] = tracks[i].gameObject.GetOrAddComponent<SequenceMouseEvent>(); trackEvents[i].hasDoubleClick = false; trackEvents[i].MouseEvent += UrmaClicked;
         }
     }
 
@@ -395,7 +395,7 @@ public class Cap3Game2Script : MainGameScript
         if (index >= 0 && InCurrentSection(index)) ToggleSelection(index);
     }
 
-    private void UrmaRauClicked(ObjectSequence target, MouseEventType type)
+    private void UrmaClicked(ObjectSequence target, MouseEventType type)
     {
         int index = Array.IndexOf(tracks, target);
         HandleSignHover(index, type);
@@ -569,9 +569,9 @@ public class Cap3Game2Script : MainGameScript
         yield return new WaitForSeconds(clipDurations["veverita_happy"] + 0.2f);
         // The squirrel walks right until it is 3 units past the right edge of the frame, staying
         // put if it is already beyond that.
-        Vector3 maximumJump = groundPosition;
-        maximumJump.x = Mathf.Max(maximumJump.x, ScreenEdgeX(true));
-        yield return Travel(maximumJump, false);
+        Vector3 exit = groundPosition;
+        exit.x = Mathf.Max(exit.x, ScreenEdgeX(true));
+        yield return Travel(exit, false);
         round++;
         if (round >= RoundCount) { die(1); }
         else yield return EnterNextRound();
@@ -629,8 +629,7 @@ public class Cap3Game2Script : MainGameScript
         {
             elapsed += Time.deltaTime;
             float t = Mathf.Clamp01(elapsed / duration);
-            Vector3 position = Vector3.Lerp(start, destination, t);
-            groundPosition = position;
+            groundPosition = Vector3.Lerp(start, destination, t);
             movementRoot.position = groundPosition - groundStart + (jump ? Vector3.up * (Mathf.Sin(t * Mathf.PI) * jumpHeight) : Vector3.zero);
             yield return null;
         }
@@ -950,7 +949,7 @@ public class Cap3Game2Script : MainGameScript
         // all.
         DOTween.Kill(this);
         if (signEvents != null) foreach (SequenceMouseEvent eventSystem in signEvents) if (eventSystem != null) eventSystem.MouseEvent -= SemnDeAnimaleClicked;
-        if (trackEvents != null) foreach (SequenceMouseEvent eventSystem in trackEvents) if (eventSystem != null) eventSystem.MouseEvent -= UrmaRauClicked;
+        if (trackEvents != null) foreach (SequenceMouseEvent eventSystem in trackEvents) if (eventSystem != null) eventSystem.MouseEvent -= UrmaClicked;
         if (okEvent != null) okEvent.MouseEvent -= OkButtonClicked;
         if (transitionCanvas != null) Destroy(transitionCanvas);
         ClearObjects(scenery); ClearObjects(footsteps);
