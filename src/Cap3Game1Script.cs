@@ -238,8 +238,7 @@ public class Cap3Game1Script : MainGameScript
         followedHand = hand.transform;
         PlayState(thrower, rabbitThrows ? RabbitThrow : MouseThrow, false);
         // These waits are fixed lengths for the throw animations, not values read from the clips.
-        float throwClip = rabbitThrows ? 0.525f : 1.0166667f;
-        yield return new WaitForSeconds(throwClip);
+        yield return new WaitForSeconds(rabbitThrows ? 0.525f : 1.0166667f);
 
         projectile.transform.position = hand.transform.position;
         followedHand = null;
