@@ -227,7 +227,7 @@ public class Cap3Game4Script : MainGameScript
         {
             // Staggers the wave diagonally. Cell i sits at column i % 6 and row i / 6 on the 5x6
             // grid, so cell 7 (column 1, row 1) starts after 0.18 s.
-            float delay = ((i % 6) + (i / 6)) * 0.09f;
+            float delay = ((i % Cap3Game4Routes.Columns) + (i / Cap3Game4Routes.Columns)) * 0.09f;
             intro.Insert(delay, grids[i].transform.DOMoveY(gridPositions[i].y + 1.2f, 0.45f).SetEase(Ease.InOutSine));
             intro.Insert(delay + 0.45f, grids[i].transform.DOMoveY(gridPositions[i].y, 0.55f).SetEase(Ease.InOutSine));
         }
