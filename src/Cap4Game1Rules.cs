@@ -15,7 +15,7 @@ internal static class Cap4Game1Rules
     internal static int[] BuildPointOrder(Random random, int count)
     {
         int[] order = new int[count];
-        for (int Index = 0; Index < count; Index++) order[Index] = Index;
+        for (int index = 0; index < count; index++) order[index] = index;
         Shuffle(order, random);
         return order;
     }
@@ -36,17 +36,17 @@ internal static class Cap4Game1Rules
     }
 
     /// <summary>
-    /// Fisher-Yates shuffle in place; Next(Index + 1) allows Other == Index so every permutation is
+    /// Fisher-Yates shuffle in place; Next(index + 1) allows other == index so every permutation is
     /// equally likely.
     /// </summary>
     private static void Shuffle(int[] items, Random random)
     {
-        for (int Index = items.Length - 1; Index > 0; Index--)
+        for (int index = items.Length - 1; index > 0; index--)
         {
-            int Other = random.Next(Index + 1);
-            int Temp = items[Index];
-            items[Index] = items[Other];
-            items[Other] = Temp;
+            int other = random.Next(index + 1);
+            int temp = items[index];
+            items[index] = items[other];
+            items[other] = temp;
         }
     }
 }
