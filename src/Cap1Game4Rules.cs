@@ -30,10 +30,10 @@ internal static class Cap1Game4Rules
         {
             lane = Math.Max(0, Math.Min(2, lane + random.Next(-1, 2)));
             // The free lane drifts by at most one step per row and is clamped to 0..2.
-            int escape = (lane + 1 + random.Next(2)) % 3;
-            // Lanes 0+1+2 sum to 3, so this is the remaining lane. For example, lane 1 with escape
-            // 2 gives obstacle 0, so the free lane itself never gets a spawn.
-            int obstacle = 3 - lane - escape;
+            int firstObstacle = (lane + 1 + random.Next(2)) % 3;
+            // Lanes 0+1+2 sum to 3, so this is the remaining lane. For example, lane 1 with
+            // firstObstacle 2 gives secondObstacle 0, so the free lane itself never gets a spawn.
+            int secondObstacle = 3 - lane - firstObstacle;
             int pairCount = random.Next(1, 3);
             int inserted = spawns.Count;
             float rowY = y;
@@ -49,7 +49,7 @@ internal static class Cap1Game4Rules
                         int value = bag[i]; bag[i] = bag[other]; bag[other] = value;
                     }
                 }
-                int spawnLane = rowLane == 0 ? escape : obstacle;
+                int spawnLane = rowLane == 0 ? firstObstacle : secondObstacle;
                 int kind = bag[pick++ % bag.Length];
                 // The rabbit kind pushes the whole row down until it is at least rabbitSpacing
                 // past the last row in that lane.
