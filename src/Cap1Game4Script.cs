@@ -179,21 +179,21 @@ public class Cap1Game4Script : MainGameScript
         // numbers.
         System.Random rng = new System.Random(Random.Range(0, int.MaxValue));
         float laneWidth = (roadRight - roadLeft) * 0.35f;
-        // This is the spacing given to the rules for the obstacle kind at
-        // stonePrefab.children.Length. It uses the running speed, the time to steer one lane plus
-        // 0.8 s, and has a floor of 4. For example, 2.5 * 1.15 * (1.4 / 6 + 0.8) ≈ 2.97, which
-        // becomes 4.
-        float orangeTravelTime = Mathf.Max(4f,
+        // This is the row spacing given to the rules. It uses the running speed, the time to steer
+        // one lane plus 0.8 s, and has a floor of 4. For example, 2.5 * 1.15 * (1.4 / 6 + 0.8)
+        // ≈ 2.97, which becomes 4.
+        float rowSpacing = Mathf.Max(4f,
             scrollSpeed * runSpeedMultiplier * (laneWidth / steeringSpeed + 0.8f));
-        // Doubled because that kind's extra speed is doubled further down.
+        // Doubled because the extra speed of the kind at stonePrefab.children.Length is doubled
+        // further down.
         float maximumAnimalSpeed = animalSpeedRange.y * 2f;
         float firstSpawnY = viewTop + 3f;
         // This adds the distance the fastest animal closes while the view height plus 4 units
         // scrolls past, so early animals cannot reach the player sooner than the rest.
-        float initialAnimalClearance = orangeTravelTime +
+        float initialAnimalClearance = rowSpacing +
             maximumAnimalSpeed * (viewTop - viewBottom + 4f) / (scrollSpeed + maximumAnimalSpeed);
         foreach (var spawn in Cap1Game4Rules.Build(rng, firstSpawnY,
-            finishDistance + playerPosition.y - 4f, orangeTravelTime,
+            finishDistance + playerPosition.y - 4f, rowSpacing,
             stonePrefab.children.Length, initialAnimalClearance))
         {
             GameObject obstacle;
