@@ -246,7 +246,7 @@ public class Cap1Game4Script : MainGameScript
 
     void CreateArrows()
     {
-        for (int index = 0; index < 2; index++)
+        for (int index = 0; index < arrows.Length; index++)
         {
             arrows[index] = Instantiate(arrowButtonPrefab, transform);
             arrows[index].transform.position = new Vector3(
@@ -344,7 +344,7 @@ public class Cap1Game4Script : MainGameScript
             Bounds bounds = obstacle.Collider.bounds;
             // The test uses relative offsets from the last frame and from this one. A fast
             // obstacle or a long frame cannot skip through the player between two checks.
-            Vector2 previous = previousPerlaCenter - (Vector2)obstacle.PreviousCenter;
+            Vector2 previous = previousPerlaCenter - obstacle.PreviousCenter;
             Vector2 now = perla.center - bounds.center;
             obstacle.PreviousCenter = bounds.center;
             if (!obstacle.Hit && invulnerability <= 0f)
@@ -536,7 +536,7 @@ public class Cap1Game4Script : MainGameScript
         canClick = enabled && !gameIsDead;
         heldDirection = tapDirection = 0;
         tapRemaining = 0f;
-        for (int index = 0; index < 2; index++)
+        for (int index = 0; index < arrows.Length; index++)
         {
             // Hidden arrows never process events.
             arrowEvents[index].canProces = canClick && arrows[index].activeInHierarchy;
