@@ -66,7 +66,7 @@ public class Cap1Game1Script : MainGameScript {
         goodFXClip = sManager.addSound(goodFX, "SFX");
         badFXClip = sManager.addSound(badFX, "SFX");
         pageChangeFXClip = sManager.addSound(pageChangeFX, "SFX");
-        for (int i = 0; i < 4; i++) {
+        for (int i = 0; i < boxHaine.Length; i++) {
             mouseEvents[i] = boxHaine[i].GetOrAddComponent<MouseEventSystem>();
             mouseEvents[i].MouseEvent += BoxHainaClicked;
             // The script picks each child index itself, so random starts are turned off.
