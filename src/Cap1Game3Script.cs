@@ -413,8 +413,8 @@ public class Cap1Game3Script : MainGameScript
 
         // Animal and food sequences need one child per animal type. Boxes need 4 children, and
         // each of the 4 frames needs 2 sides.
-        foreach (var animal in animals) if (!ValidSequence(animal, 7)) return false;
-        foreach (var food in foods) if (!ValidSequence(food, 7)) return false;
+        foreach (var animal in animals) if (!ValidSequence(animal, requests.Length)) return false;
+        foreach (var food in foods) if (!ValidSequence(food, requests.Length)) return false;
         for (int i = 0; i < boxes.Length; i++)
         {
             if (!ValidSequence(boxes[i], 4)) return false;
