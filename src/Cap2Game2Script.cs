@@ -338,7 +338,7 @@ public class Cap2Game2Script : MainGameScript
         {
             // Every group except the last needs three variants, one per button, for level 2
             // rounds. The last group is only ever asked about in level 1.
-            int minVariants = group == groups - 1 ? 1 : 3;
+            int minVariants = group == groups - 1 ? 1 : buttons.Length;
             if (!ValidSequence(elementeAnimaleSiPlanteShadow[group], minVariants)) return SetupError();
             for (int button = 0; button < buttons.Length; button++)
                 if (!ValidSequence(elementeAnimaleSiPlante[button][group], minVariants)) return SetupError();
