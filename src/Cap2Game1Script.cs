@@ -108,8 +108,8 @@ public class Cap2Game1Script : EduUtils.Interface.MainGameScript
         // them within 1..9 to match the nine number sprites. The correct count always stays inside
         // the run. For example, with count 9, n 4 and a roll of 2, the start is 7, clamped to 6,
         // giving 6,7,8,9. With count 3 and a roll of 3, the start is 0, clamped to 1, giving 1..4.
-        int correctIndex = Mathf.Clamp(snowballCount - UnityEngine.Random.Range(0, lopeti.Length), 1, 10 - lopeti.Length);
-        for (int i = 0; i < answers.Length; i++) answers[i] = correctIndex + i;
+        int firstAnswer = Mathf.Clamp(snowballCount - UnityEngine.Random.Range(0, lopeti.Length), 1, 10 - lopeti.Length);
+        for (int i = 0; i < answers.Length; i++) answers[i] = firstAnswer + i;
         // A Fisher–Yates shuffle, so the correct answer is not always at the same shovel.
         for (int i = answers.Length - 1; i > 0; i--)
         {
@@ -171,14 +171,14 @@ public class Cap2Game1Script : EduUtils.Interface.MainGameScript
             // This holds for every ball or for none. With fewer than 5 balls, each one rolls
             // straight to its pile slot. Otherwise each rolls right to x 3.4, rises and arcs back
             // onto the pile.
-            bool lastSnowball = snowballCount < 5;
-            Vector3 rollEnd = lastSnowball ? landing : new Vector3(3.4f, rollingY, spawn.z);
+            bool rollsStraight = snowballCount < 5;
+            Vector3 rollEnd = rollsStraight ? landing : new Vector3(3.4f, rollingY, spawn.z);
             Vector3[] path = { new Vector3(-8f, -0.5f, spawn.z), new Vector3(-5.2f, rollingY + .45f, spawn.z), new Vector3(-4f, rollingY + .12f, spawn.z), rollEnd };
             Sequence fall = DOTween.Sequence();
-            Ease motionEase = lastSnowball ? Ease.OutQuad : Ease.InQuad;
+            Ease motionEase = rollsStraight ? Ease.OutQuad : Ease.InQuad;
             fall.Append(ball.transform.DOPath(path, Mathf.Max(.3f,rollingDuration), PathType.CatmullRom, PathMode.TopDown2D, 10).SetEase(motionEase));
             fall.Join(ball.transform.DORotate(new Vector3(0, 0, -720), Mathf.Max(.3f,rollingDuration), RotateMode.FastBeyond360).SetEase(motionEase));
-            if (lastSnowball)
+            if (rollsStraight)
             {
                 movement.Insert(i * Mathf.Max(.1f,spawnDelay), fall);
             }
