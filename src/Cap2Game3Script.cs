@@ -62,9 +62,9 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
     private System.Random random;
     private JarLabel[] pattern;
     private JarLabel[] options;
-    private readonly JarLabel[] selected = new JarLabel[3];
+    private readonly JarLabel[] selected = new JarLabel[MissingCount];
     private readonly HashSet<string> usedPatterns = new HashSet<string>();
-    private readonly ObjectSequence[] transparentJars = new ObjectSequence[3];
+    private readonly ObjectSequence[] transparentJars = new ObjectSequence[MissingCount];
     private readonly Dictionary<Transform, OriginalPose> originalPoses = new Dictionary<Transform, OriginalPose>();
     private SequenceMouseEvent[] jarEvents;
     private MouseEventSystem okEvent;
@@ -108,11 +108,11 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
         }
         // The three transparent placeholders take the saved poses of places 5–7. CacheSequences
         // has to run first.
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < MissingCount; i++)
         {
-            Transform slot = borcaneMici[5 + i].transform;
+            Transform slot = borcaneMici[GivenCount + i].transform;
             transparentJars[i] = Instantiate(borcaneTransparentPrefab, slot.parent);
-            transparentJars[i].name = "Loc liber " + (5 + i + 1);
+            transparentJars[i].name = "Loc liber " + (GivenCount + i + 1);
             transparentJars[i].startRandom = false;
             OriginalPose pose = originalPoses[slot];
             transparentJars[i].transform.localPosition = pose.Position;
@@ -267,9 +267,9 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
     {
         selectedCount = 0;
         Array.Clear(selected, 0, selected.Length);
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < MissingCount; i++)
         {
-            int slot = 5 + i;
+            int slot = GivenCount + i;
             borcaneMici[slot].gameObject.SetActive(false);
             formeMici[slot].gameObject.SetActive(false);
             // The transparent jar takes the variant of the label that belongs in this place. At
@@ -340,7 +340,7 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
 
     void FormaMareClicked(ObjectSequence target, MouseEventType type)
     {
-        if (type != MouseEventType.DOWN || !canClick || gameIsDead || selectedCount >= 3) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead || selectedCount >= MissingCount) return;
         int option = Array.IndexOf(borcaneMari, target);
         if (option < 0 || !target.gameObject.activeSelf) return;
         canClick = false;
@@ -349,7 +349,7 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
 
     IEnumerator PlaceJar(int option)
     {
-        int slot = 5 + selectedCount;
+        int slot = GivenCount + selectedCount;
         JarLabel value = options[option];
         // The target jar is laid out while still hidden, so its final position, scale and rotation
         // can be read as the flight's destination.
@@ -426,7 +426,7 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
 
     void OkButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type != MouseEventType.DOWN || !canClick || gameIsDead || selectedCount != 3) return;
+        if (type != MouseEventType.DOWN || !canClick || gameIsDead || selectedCount != MissingCount) return;
         canClick = false;
         StartCoroutine(CheckRow());
     }
