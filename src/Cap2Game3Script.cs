@@ -242,11 +242,11 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
         float width = area.z * jarVisual.sprite.rect.width / jarVisual.sprite.pixelsPerUnit;
         float height = area.w * jarVisual.sprite.rect.height / jarVisual.sprite.pixelsPerUnit;
         float maximum = 0f;
-        for (int clock = 0; clock < 4; clock++)
+        for (int cornerIndex = 0; cornerIndex < 4; cornerIndex++)
         {
             Vector3 corner = ink.center + new Vector3(
-                (clock & 1) == 0 ? -ink.extents.x : ink.extents.x,
-                (clock & 2) == 0 ? -ink.extents.y : ink.extents.y,
+                (cornerIndex & 1) == 0 ? -ink.extents.x : ink.extents.x,
+                (cornerIndex & 2) == 0 ? -ink.extents.y : ink.extents.y,
                 0);
             Vector3 point = jarVisual.transform.InverseTransformPoint(labelVisual.transform.TransformPoint(corner)) - localCentre;
             // Each corner is measured as a fraction of the area's width and height. A radius above
@@ -553,12 +553,12 @@ public class Cap2Game3Script : EduUtils.Interface.MainGameScript
         {
             // Rounds 6 and 7 use only shapes 1 and 2 in one colour, and the labels differ by
             // angle. Round 6 gives angles 0, 0, 180, 90. Round 7 gives 90, 0, 270, 90.
-            int letterA = colors[0];
-            int firstA = roundIndex == 6 ? 0 : 90;
-            result[0] = new JarLabel(ColorCount + letterA, firstA);
-            result[1] = new JarLabel(2 * ColorCount + letterA, 0);
-            result[2] = new JarLabel(ColorCount + letterA, firstA + 180);
-            result[3] = new JarLabel(2 * ColorCount + letterA, 90);
+            int color = colors[0];
+            int firstAngle = roundIndex == 6 ? 0 : 90;
+            result[0] = new JarLabel(ColorCount + color, firstAngle);
+            result[1] = new JarLabel(2 * ColorCount + color, 0);
+            result[2] = new JarLabel(ColorCount + color, firstAngle + 180);
+            result[3] = new JarLabel(2 * ColorCount + color, 90);
             // Shuffling changes where the cycle starts, but not the angles it contains.
             Shuffle(result, rng);
         }
