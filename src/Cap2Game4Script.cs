@@ -317,10 +317,10 @@ public class Cap2Game4Script : MainGameScript
                 // Straight and cross sprites always draw their full set of openings, so any drawn
                 // side the cell does not really open gets an end cap; a mask of 1 drawn as
                 // vertical (5) caps side 2. Corners use the mask itself and never get caps.
-                int mergedPassages = pieceIndex == 3 ? 10 : pieceIndex == 2 ? 5 : pieceIndex == 1 ? 15 : mask;
+                int drawnPassages = pieceIndex == 3 ? 10 : pieceIndex == 2 ? 5 : pieceIndex == 1 ? 15 : mask;
                 for (int i = 0; i < Directions.Length; i++)
                 {
-                    if ((mergedPassages & ~mask & (1 << i)) != 0) ClosePassage(tile, i);
+                    if ((drawnPassages & ~mask & (1 << i)) != 0) ClosePassage(tile, i);
                 }
             }
         }
@@ -540,12 +540,12 @@ public class Cap2Game4Script : MainGameScript
     private void StartSoupStirring()
     {
         SpriteRenderer spoonRenderer = spoonSoup.GetComponent<SpriteRenderer>();
-        Sprite soupSprite = spoonRenderer.sprite;
+        Sprite spoonSprite = spoonRenderer.sprite;
         // Point on the spoon sprite at 16% of its width and height from the bottom-left, turned
         // into local units relative to the pivot, and mirrored with any flip. This is the point
         // that circles the bowl.
-        Vector2 drawOffset = (new Vector2(soupSprite.rect.width, soupSprite.rect.height) * 0.16f - soupSprite.pivot)
-            / soupSprite.pixelsPerUnit;
+        Vector2 drawOffset = (new Vector2(spoonSprite.rect.width, spoonSprite.rect.height) * 0.16f - spoonSprite.pivot)
+            / spoonSprite.pixelsPerUnit;
         if (spoonRenderer.flipX) drawOffset.x = -drawOffset.x;
         if (spoonRenderer.flipY) drawOffset.y = -drawOffset.y;
         Vector3 bowlOffset = Vector3.Scale(new Vector3(drawOffset.x, drawOffset.y, 0f), spoonSoup.localScale);
@@ -567,13 +567,13 @@ public class Cap2Game4Script : MainGameScript
     {
         // Traces an ellipse around the bowl: radially between soupStirRadius and soupStirRadius -
         // 0.44, sideways ±0.3, while the spoon rocks ±6 degrees.
-        Vector3 bowlCentre = centre + radial * (soupStirRadius - 0.22f + 0.22f * Mathf.Cos(angle))
+        Vector3 pathPoint = centre + radial * (soupStirRadius - 0.22f + 0.22f * Mathf.Cos(angle))
             + tangent * (0.3f * Mathf.Sin(angle));
         Quaternion rotation = spoonSoupRotation * Quaternion.Euler(0f, 0f, 6f * Mathf.Sin(angle));
         spoonSoup.localRotation = rotation;
         // Shifts the spoon so the rotated sprite point, not its pivot, lands on the computed path
         // point.
-        spoonSoup.localPosition = bowlCentre - rotation * bowlOffset;
+        spoonSoup.localPosition = pathPoint - rotation * bowlOffset;
     }
 
     private bool ValidateSetup()
