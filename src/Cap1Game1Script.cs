@@ -92,14 +92,14 @@ public class Cap1Game1Script : MainGameScript {
         // winter items overall that the summer pool can fill the other slots. The total may not
         // exceed three winter items per page or the winter pool size. With 4 rounds left, 8 winter
         // and 10 summer items, the total ranges from max(4, 16-10)=6 to min(12, 8)=8.
-        int minWinterForIndependence = Mathf.Max(remainingRounds, remainingRounds * 4 - summerPool.Count);
-        int maxWinterWithDistinctWinterItems = Mathf.Min(remainingRounds * 3, winterPool.Count);
+        int minTotalWinter = Mathf.Max(remainingRounds, remainingRounds * 4 - summerPool.Count);
+        int maxTotalWinter = Mathf.Min(remainingRounds * 3, winterPool.Count);
         // Later rounds can take at most 3 winter items each, so this page must take whatever they
         // cannot: 6 - 3*3 is negative, so at least 1.
-        int minCorrect = Mathf.Max(1, minWinterForIndependence - (remainingRounds - 1) * 3);
+        int minCorrect = Mathf.Max(1, minTotalWinter - (remainingRounds - 1) * 3);
         // Later rounds need at least 1 winter item each, so this page may take at most 8 - 3 = 5,
         // capped at 3 so every page keeps one summer item to avoid.
-        int maxCorrect = Mathf.Min(3, maxWinterWithDistinctWinterItems - (remainingRounds - 1));
+        int maxCorrect = Mathf.Min(3, maxTotalWinter - (remainingRounds - 1));
         // These clamp against this page alone: the summer pool must fill the non-winter slots, and
         // the winter pool must fill the winter ones.
         minCorrect = Mathf.Max(minCorrect, boxHaine.Length - summerPool.Count);
