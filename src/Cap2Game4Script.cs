@@ -254,7 +254,7 @@ public class Cap2Game4Script : MainGameScript
                     // A passage exists only when both cells open toward each other: bit i here and
                     // the opposite bit (i+2)%4 on the neighbour, so a one-sided opening in the
                     // layout is ignored.
-                    if ((layout[y, x] & (1 << i)) == 0 || (layout[neighbour.y, neighbour.x] & (1 << ((i + 2) % 4))) == 0)
+                    if ((layout[y, x] & (1 << i)) == 0 || (layout[neighbour.y, neighbour.x] & (1 << ((i + 2) % Directions.Length))) == 0)
                         continue;
                     passages[x, y] |= 1 << i;
                 }
