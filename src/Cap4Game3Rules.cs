@@ -17,7 +17,7 @@ internal static class Cap4Game3Rules
         for (int bits = 0; bits < 256; bits++)
         {
             int[] candidate = new int[8];
-            int up = 0;
+            int rightCount = 0;
             int run = 0;
             int previous = -1;
             bool valid = true;
@@ -25,7 +25,7 @@ internal static class Cap4Game3Rules
             {
                 int direction = (bits >> col) & 1;
                 candidate[col] = direction;
-                up += direction;
+                rightCount += direction;
                 run = direction == previous ? run + 1 : 1;
                 previous = direction;
                 if (run > 3)
@@ -33,7 +33,7 @@ internal static class Cap4Game3Rules
                     valid = false;
                 }
             }
-            if (valid && up == 4)
+            if (valid && rightCount == 4)
             {
                 rows.Add(candidate);
             }
