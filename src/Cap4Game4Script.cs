@@ -241,17 +241,17 @@ public class Cap4Game4Script : MainGameScript
     {
         if (!beltRunning || gameIsDead) return;
 
-        float movement = beltSpeed * Time.deltaTime;
+        float distance = beltSpeed * Time.deltaTime;
         // The phase is kept in 0..1 as a fraction of one stripe period, so the shader scroll
         // matches the pieces' world speed. Example: speed 2.8 and a period of 0.5 units move 5.6
         // periods a second.
-        beltPhase = Mathf.Repeat(beltPhase + movement / beltStripeWorldPeriod, 1f);
+        beltPhase = Mathf.Repeat(beltPhase + distance / beltStripeWorldPeriod, 1f);
         beltMaterial.SetFloat(BeltPhaseId, beltPhase);
 
         for (int i = 0; i < choices.Count; i++)
         {
             BeltChoice choice = choices[i];
-            float nextX = choice.X + movement;
+            float nextX = choice.X + distance;
             choice.X = Cap4Game4Rules.Wrap(nextX, loopLeft, loopRight);
             // A choice that wrapped past the right edge is rebuilt as the newly selected piece, so
             // a selection absent from the belt appears at the left edge rather than popping in
