@@ -130,8 +130,8 @@ public class Cap4Game4Script : MainGameScript
 
         CacheShelves();
         supportInitialized = true;
-        // CacheShelves runs first and sets supportInitialized, so OnDestroy restores shelf
-        // positions only once they have been captured.
+        // CacheShelves runs first and supportInitialized is set after it, so OnDestroy restores
+        // shelf positions only once they have been captured.
         InitializeBeltSurface();
         // The belt Animator is turned off while the game drives the belt and wheels, and OnDestroy
         // restores its old state.
