@@ -287,15 +287,15 @@ public class Cap5Game4Script : MainGameScript
     private void EmitSledTracks()
     {
         // The index follows the required order of sledTrackSources: straight, left, right.
-        int template = turnDirection == -1 ? 1 : (turnDirection == 1 ? 2 : 0);
-        TrackTemplate source = trackTemplates[template];
-        Vector3 position = ariciAnimator.transform.TransformPoint(source.LocalPosition);
+        int templateIndex = turnDirection == -1 ? 1 : (turnDirection == 1 ? 2 : 0);
+        TrackTemplate template = trackTemplates[templateIndex];
+        Vector3 position = ariciAnimator.transform.TransformPoint(template.LocalPosition);
         // While turning, only one turn mark is placed per lane change. The straight-track state is
         // reset so that straight marks restart from the point where the turn ends.
         if (turnDirection != 0)
         {
             if (!turnTrackEmitted)
-                SpawnSledTrack(position, source);
+                SpawnSledTrack(position, template);
             turnTrackEmitted = true;
             trackStarted = true;
             previousTrackPosition = position;
@@ -305,7 +305,7 @@ public class Cap5Game4Script : MainGameScript
         turnTrackEmitted = false;
         if (!trackStarted)
         {
-            SpawnSledTrack(position, source);
+            SpawnSledTrack(position, template);
             trackStarted = true;
             previousTrackPosition = position;
             trackMovement = 0f;
@@ -323,7 +323,7 @@ public class Cap5Game4Script : MainGameScript
         // The 0.0001 guard stops a zero-length segment from dividing by zero in the Lerp.
         while (distance <= segment && segment > 0.0001f)
         {
-            SpawnSledTrack(Vector3.Lerp(previous, position, distance / segment), source);
+            SpawnSledTrack(Vector3.Lerp(previous, position, distance / segment), template);
             distance += spacing;
         }
         trackDistance = Mathf.Repeat(trackDistance + segment, spacing);
