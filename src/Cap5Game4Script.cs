@@ -426,14 +426,14 @@ public class Cap5Game4Script : MainGameScript
         // The outer lanes, 0 and 4, give the road edge slope that keeps scenery outside the road.
         float direction = laneDirections[path == 0 ? 0 : 4].x;
         float roadX = path == 0 ? sceneryRoadLeft : sceneryRoadRight;
-        float insideX = Cap5Game4Rules.LaneX(roadX, direction, sceneryRoadBottom,
+        float bottomEdge = Cap5Game4Rules.LaneX(roadX, direction, sceneryRoadBottom,
             position.y + sideMinOffsets[index].y);
-        float outsideX = Cap5Game4Rules.LaneX(roadX, direction, sceneryRoadBottom,
+        float topEdge = Cap5Game4Rules.LaneX(roadX, direction, sceneryRoadBottom,
             position.y + sideMaxOffsets[index].y);
         float offset = path == 0 ? sideMaxOffsets[index].x : sideMinOffsets[index].x;
-        float edge = path == 0 ? 1.15f : 0.15f;
+        float clearance = path == 0 ? 1.15f : 0.15f;
         position.x = Cap5Game4Rules.SideElementX(
-            position.x, offset, insideX, outsideX, path == 0, edge);
+            position.x, offset, bottomEdge, topEdge, path == 0, clearance);
         return position;
     }
 
