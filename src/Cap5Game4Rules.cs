@@ -61,11 +61,11 @@ internal static class Cap5Game4Rules {
 		for (int i = free.Count - 1; i > 0; i--) { int pick = random.Next(i + 1), value = free[i]; free[i] = free[pick]; free[pick] = value; }
 		int count = row < 3 ? 1 : random.Next(1, 3);
 		bool bundle = row >= 3 && row % 4 == 3;
-		int increasedMain = !bundle && row >= 2 && random.NextDouble() < 0.85 ? random.Next(3, 5) : 1;
+		int starCount = !bundle && row >= 2 && random.NextDouble() < 0.85 ? random.Next(3, 5) : 1;
 		// The extra star is picked only from lanes after the obstacles, so it never shares a lane
 		// with one.
 		int extraLane = row >= 1 && random.NextDouble() < 0.75 ? free[count + random.Next(free.Count - count)] : -1;
-		return new Row { StarLane = star, StarCount = increasedMain, Bundle = bundle, ExtraStarLane = extraLane, ExtraStarCount = extraLane >= 0 ? random.Next(3, 5) : 0, ObstacleLanes = free.GetRange(0, count).ToArray() };
+		return new Row { StarLane = star, StarCount = starCount, Bundle = bundle, ExtraStarLane = extraLane, ExtraStarCount = extraLane >= 0 ? random.Next(3, 5) : 0, ObstacleLanes = free.GetRange(0, count).ToArray() };
 	}
 	/// <summary>
 	/// Speed rises with the star ratio clamped to 0..1; full brake removes 65%, so maximum 10
