@@ -287,15 +287,15 @@ public class Cap5Game4Script : MainGameScript
     private void EmitSledTracks()
     {
         // The index follows the required order of sledTrackSources: straight, left, right.
-        int template = turnDirection == -1 ? 1 : (turnDirection == 1 ? 2 : 0);
-        TrackTemplate source = trackTemplates[template];
-        Vector3 position = ariciAnimator.transform.TransformPoint(source.LocalPosition);
+        int templateIndex = turnDirection == -1 ? 1 : (turnDirection == 1 ? 2 : 0);
+        TrackTemplate template = trackTemplates[templateIndex];
+        Vector3 position = ariciAnimator.transform.TransformPoint(template.LocalPosition);
         // While turning, only one turn mark is placed per lane change. The straight-track state is
         // reset so that straight marks restart from the point where the turn ends.
         if (turnDirection != 0)
         {
             if (!turnTrackEmitted)
-                SpawnSledTrack(position, source);
+                SpawnSledTrack(position, template);
             turnTrackEmitted = true;
             trackStarted = true;
             previousTrackPosition = position;
@@ -305,7 +305,7 @@ public class Cap5Game4Script : MainGameScript
         turnTrackEmitted = false;
         if (!trackStarted)
         {
-            SpawnSledTrack(position, source);
+            SpawnSledTrack(position, template);
             trackStarted = true;
             previousTrackPosition = position;
             trackMovement = 0f;
@@ -323,7 +323,7 @@ public class Cap5Game4Script : MainGameScript
         // The 0.0001 guard stops a zero-length segment from dividing by zero in the Lerp.
         while (distance <= segment && segment > 0.0001f)
         {
-            SpawnSledTrack(Vector3.Lerp(previous, position, distance / segment), source);
+            SpawnSledTrack(Vector3.Lerp(previous, position, distance / segment), template);
             distance += spacing;
         }
         trackDistance = Mathf.Repeat(trackDistance + segment, spacing);
@@ -426,14 +426,14 @@ public class Cap5Game4Script : MainGameScript
         // The outer lanes, 0 and 4, give the road edge slope that keeps scenery outside the road.
         float direction = laneDirections[path == 0 ? 0 : 4].x;
         float roadX = path == 0 ? sceneryRoadLeft : sceneryRoadRight;
-        float insideX = Cap5Game4Rules.LaneX(roadX, direction, sceneryRoadBottom,
+        float bottomEdge = Cap5Game4Rules.LaneX(roadX, direction, sceneryRoadBottom,
             position.y + sideMinOffsets[index].y);
-        float outsideX = Cap5Game4Rules.LaneX(roadX, direction, sceneryRoadBottom,
+        float topEdge = Cap5Game4Rules.LaneX(roadX, direction, sceneryRoadBottom,
             position.y + sideMaxOffsets[index].y);
         float offset = path == 0 ? sideMaxOffsets[index].x : sideMinOffsets[index].x;
-        float edge = path == 0 ? 1.15f : 0.15f;
+        float clearance = path == 0 ? 1.15f : 0.15f;
         position.x = Cap5Game4Rules.SideElementX(
-            position.x, offset, insideX, outsideX, path == 0, edge);
+            position.x, offset, bottomEdge, topEdge, path == 0, clearance);
         return position;
     }
 
